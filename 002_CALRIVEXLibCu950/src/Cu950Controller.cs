@@ -412,7 +412,7 @@ namespace CALRIVEX.Lib.Cu950
                         return;
                     // Shift selects between calling a preset and storing one; the on-screen guide
                     // shows whichever was sent.
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                     {
                         CallEventKeyPress(Cu950Function.PresetCall, number);
                         _middleLayer.DispOpeGide(Cu950Function.PresetCall, number);
@@ -454,7 +454,7 @@ namespace CALRIVEX.Lib.Cu950
                     // active nor acknowledged.
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                     {
                         // The numeric entry is cleared here, but "number" was captured before the
                         // call, so the typed alarm number is still used below.
@@ -505,7 +505,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                     {
                         // An unshifted reset needs the same selected, active-or-acknowledged
                         // alarm; the shifted form resets all alarms without that check.
@@ -524,7 +524,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                         CallEventKeyPress(Cu950Function.StopSequence, number);
                     else
                         CallEventKeyPress(Cu950Function.EndSequence, number);
@@ -541,7 +541,7 @@ namespace CALRIVEX.Lib.Cu950
                         CallEventKeyPress(Cu950Function.ReStartSequence, number);
                         return;
                     }
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                         CallEventKeyPress(Cu950Function.StartSequence, number);
                     else
                         CallEventKeyPress(Cu950Function.StartGroupSequence, number);
@@ -589,7 +589,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                         CallEventKeyPress(Cu950Function.StartRecording, number);
                     else
                         CallEventKeyPress(Cu950Function.StopRecording, number);
@@ -645,7 +645,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                     {
                         CallEventKeyPress(Cu950Function.Aux1On, number);
                         _middleLayer.DispOpeGide(Cu950Function.Aux1On, number);
@@ -661,7 +661,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                     {
                         CallEventKeyPress(Cu950Function.Aux2On, number);
                         _middleLayer.DispOpeGide(Cu950Function.Aux2On, number);
@@ -694,7 +694,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                     {
                         CallEventKeyPress(Cu950Function.DefOn, number);
                         _middleLayer.DispOpeGide(Cu950Function.DefOn, number);
@@ -710,7 +710,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                     {
                         CallEventKeyPress(Cu950Function.AudioOn, number);
                         _middleLayer.DispOpeGide(Cu950Function.AudioOn, number);
@@ -726,7 +726,7 @@ namespace CALRIVEX.Lib.Cu950
                     _middleLayer.ClearNumericKey();
                     if (!_middleLayer.IsMainDisp)
                         return;
-                    if (shift == KeyStatus.Off)
+                    if (shift == KeyStatus.Up)
                         CallEventKeyPress(Cu950Function.DisplayMultiScreen, number);
                     else
                         CallEventKeyPress(Cu950Function.Layout, number);
