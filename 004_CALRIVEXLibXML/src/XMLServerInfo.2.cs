@@ -12,7 +12,7 @@ using System.Windows;
 using Microsoft.Win32;
 
 using CALRIVEX.Lib.XML;
-using CALRIVEX.control.Lib.ASC970ServerInfo;
+using CALRIVEX.Lib.ASC970ServerInfo;
 using CALRIVEX.Lib.RemoteTransObject;
 
 using ERR970_CODE = CALRIVEX.Lib.ASC970ServerInfo.ERROR_CODE970;
@@ -79,7 +79,7 @@ namespace CALRIVEX.Lib.XML
 
                                 if (conf_work.key == "monitor-style")
                                 {
-                                    if (count_value < CCNumber)
+                                    if (count_value < MAX_MONITOR_WINDOW)
                                     {
                                         if (monitor_value[count_value] == null)
                                         {

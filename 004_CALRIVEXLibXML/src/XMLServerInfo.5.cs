@@ -3,7 +3,7 @@ using System.Windows;
 using Microsoft.Win32;
 
 using CALRIVEX.Lib.XML;
-using CALRIVEX.control.Lib.ASC970ServerInfo;
+using CALRIVEX.Lib.ASC970ServerInfo;
 using CALRIVEX.Lib.RemoteTransObject;
 
 using ERR970_CODE = CALRIVEX.Lib.ASC970ServerInfo.ERROR_CODE970;

@@ -23,7 +23,7 @@ using System.Windows.Threading;
 using System.Threading;
 using Microsoft.Win32;
 
-using CALRIVEX.control.Lib.ASC970ServerInfo;
+using CALRIVEX.Lib.ASC970ServerInfo;
 using CALRIVEX.Lib.RemoteTransObject;
 
 using CALRIVEX.Lib.ZipExpander;
@@ -2829,6 +2829,7 @@ namespace CALRIVEX.Lib.XML
                 case (int)StructListName.Maps:
                 case (int)StructListName.Cameras:
                 case (int)StructListName.Recorders:
+                case (int)StructListName.BackupRecorders:
                 case (int)StructListName.Alarms:
                 case (int)StructListName.HealthMonitor:
                 case (int)StructListName.FireAlarmInfo:
@@ -2844,6 +2845,10 @@ namespace CALRIVEX.Lib.XML
                         else if (listname == (int)StructListName.Recorders)
                         {
                             m_info.DecryptUserAndPasswd(ref resultObj, "Recorder");
+                        }
+                        else if (listname == (int)StructListName.BackupRecorders)
+                        {
+                            m_info.DecryptUserAndPasswd(ref resultObj, "BackupRecorder");
                         }
                     }
 
