@@ -3669,7 +3669,7 @@ namespace CALRIVEX.control.GUI.CPanel
             {
                 if ( this.BackFocusEvent != null )
                 {
-                    this.BackFocusEvent ( _sender, new CameraBackFocusCtlElemEventArg ( ) { ControlType = _controlType, ControlCode = _controlCode } );
+                    this.BackFocusEvent ( _senderBackFocus, new CameraBackFocusCtlElemEventArg ( ) { ControlType = _controlType, ControlCode = _controlCode } );
                     System.Threading.Thread.Sleep ( 100 );
                 }
             }
