@@ -343,7 +343,8 @@ public class VISvr
         }
         finally
         {
-            wh.Close();
+            // a receive still pending after a timeout or cancel signals its handle when it ends
+            if (ar.IsCompleted) wh.Close();
         }
         return buffer;
     }

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using Videoinsight.LIB;
-using COM_970U_SUSIESet;
 
 namespace CALRIVEX.Lib.VIApi
 {
@@ -575,7 +574,7 @@ namespace CALRIVEX.Lib.VIApi
             {
                 // Both time strings use the second-resolution format. The numeric slots next to
                 // them are always sent as 0.
-                evRecordStatus(this, new COM_970U_SUSIESet.RecordStatus((long)st, dttstr2, 0, dttstr3, 0));
+                evRecordStatus(this, new RecordStatus((long)st, dttstr2, 0, dttstr3, 0));
             }
             catch (Exception e)
             {
@@ -2048,13 +2047,13 @@ namespace CALRIVEX.Lib.VIApi
                     case MyStateType.DOWNLOAD_DOWNLOADING:
                         if (pastSt != MyStateType.DOWNLOAD_DOWNLOADING)
                         {
-                            setEventDownloadStatus(COM_970U_SUSIESet.DownloadStatus.statusValue.Downloading);
+                            setEventDownloadStatus(DownloadStatus.statusValue.Downloading);
                         }
                         break;
                     case MyStateType.DOWNLOAD_COMPLETE:
                         if (pastSt == MyStateType.DOWNLOAD_DOWNLOADING)
                         {
-                            setEventDownloadStatus(COM_970U_SUSIESet.DownloadStatus.statusValue.NoDownload);
+                            setEventDownloadStatus(DownloadStatus.statusValue.NoDownload);
                         }
                         break;
                 }
@@ -2126,7 +2125,7 @@ namespace CALRIVEX.Lib.VIApi
                         viServer.WaitTimeout = HttpTimeout * 1000;
 
                         //サーバーダウン等のイベント登録
-                        viServer.OnServerDisconnect = OnServerDisconnect;   //!< サーバdisconnect通知コールバック登録
+                        viServer.OnServerDisconnect += OnServerDisconnect;   //!< サーバdisconnect通知コールバック登録
 
 
                         viServerInfo = viServer.GetServerInformation();
@@ -2184,8 +2183,6 @@ namespace CALRIVEX.Lib.VIApi
             }
 
             //切断
-            viServer.OnNewFrame = null;
-            viServer.OnMetadata = null;
             viServer.StopLiveStream();
             // Stops streams and any running download before dropping the reference. The download
             // timer keeps running and stops itself once viServer is null.
@@ -2244,7 +2241,7 @@ namespace CALRIVEX.Lib.VIApi
             if (cameras != null)
             {
                 // The result of this call is not used below.
-                Dictionary<int, CameraInformation> cameras2 = viServer.GetCamerasMetadataChnl(viServer.ServerInfomation.ID);
+                viServer.GetCamerasMetadataChnl(viServer.ServerInfomation.ID);
 
                 cameraInfo = new CameraInfo[cameras.Count];
                 deviceInfo = new DeviceInfo[cameras.Count];
@@ -2710,7 +2707,7 @@ namespace CALRIVEX.Lib.VIApi
                 {
                     return (setEventError(ErrorType.Exception, e.ToString()));
                 }
-                setEventDownloadStatus(COM_970U_SUSIESet.DownloadStatus.statusValue.NoDownload);
+                setEventDownloadStatus(DownloadStatus.statusValue.NoDownload);
 
                 return (ret);
             }

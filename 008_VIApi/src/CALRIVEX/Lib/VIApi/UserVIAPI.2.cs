@@ -474,7 +474,7 @@ namespace CALRIVEX.Lib.VIApi
             Dictionary<Int32, TitleOperaionInfo> toiTable = GetTitleOperationInfo();
             UA.OSDInfo[] osdInfos = GetOSDInfoArray(toiTable);
 
-            if (_DispMode == (int)DispMode.DirectXGraphics)
+            if (_DispMode == (int)DispModeType.Direct3D9)
             {
                 try
                 {
@@ -489,7 +489,7 @@ namespace CALRIVEX.Lib.VIApi
                     Trace.WriteLine(ex.ToString());
                 }
             }
-            else if (_DispMode == (int)DispMode.GDIPlus)
+            else if (_DispMode == (int)DispModeType.GDIplus)
             {
                 // CritDispImage is held for the whole GDI+ draw, so the frame thread cannot delete
                 // hBmp while it is being copied.
@@ -600,10 +600,10 @@ namespace CALRIVEX.Lib.VIApi
 
             // After any fallback to GDI, the mode stays GDI for later frames, so a failing DirectX
             // path is not retried on each frame.
-            if (_DispMode != (int)DispMode.GDI)
+            if (_DispMode != (int)DispModeType.GDI)
             {
                 Trace.WriteLine("CALRIVEX.Lib.VIApi.UserVIAPI.ShowImage()  Change DispImage property DirectXGraphics => GDI (1 -> 0 ).");
-                _DispMode = (int)DispMode.GDI;
+                _DispMode = (int)DispModeType.GDI;
             }
         }
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Diagnostics;
 
-using Videoinsight.Lib;
 using System.Threading;
 using System.Threading.Tasks;
 

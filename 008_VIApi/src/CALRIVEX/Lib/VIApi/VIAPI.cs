@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using VideoInsight.LIB;
 using System.Diagnostics.Eventing;
 
 namespace CALRIVEX.Lib.VIApi
