@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Drawing;
 using CALRIVEX.Lib.ipropsapi;
 using CALRIVEX.Lib.VIApi;
-using CALRIVEX.Lib.EventLog;
 using CALRIVEX.Lib.RemoteTransObject;
 using CALRIVEX.Lib.ResolveHost;
 using CALRIVEX.Lib.RegistryAccess;

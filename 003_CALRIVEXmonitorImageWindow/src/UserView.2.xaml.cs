@@ -1,4 +1,3 @@
-using CALRIVEX.monitor.WinTimerAPI;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,7 +8,7 @@ using System.Windows.Threading;
 using System.Collections.Generic;
 using CALRIVEX.Lib.Common;
 using CALRIVEX.Lib.ResolveHost;
-using CALRIVEX.Lib.XMLAccess;
+using CALRIVEX.Lib.XML;
 using CALRIVEX.Lib.RemoteTransObject;
 using CALRIVEX.monitor.InformationBar;
 using CALRIVEX.Lib.EvApi;
@@ -317,12 +316,12 @@ namespace CALRIVEX.monitor.ImageWindow
                     // below with no event raised.
                     if (PushedMouseButton == 1)
                     {
-                        // With no zoom box shown, the click is passed on as OnMouseUp. With a box
+                        // With no zoom box shown, the click is passed on as MyUserViewClicked. With a box
                         // shown, the click ends the box instead. The box is hidden only when
-                        // BoxOperation returns 0, but DragZoom is raised whatever it returns.
+                        // BoxOperation returns 0, but MyDragZoom is raised whatever it returns.
                         if (!this.Box1IsVisible)
                         {
-                            if (OnMouseUp != null) OnMouseUp(this, mouseArgsTemp);
+                            if (MyUserViewClicked != null) MyUserViewClicked(this, this.eTemp);
                         }
                         else
                         {
@@ -331,20 +330,20 @@ namespace CALRIVEX.monitor.ImageWindow
                             {
                                 this.Box1IsVisible = false;
                             }
-                            ClsDragZoom eTemp = opeGetPositoion(mouseArgsTemp);
-                            if (DragZoom != null) DragZoom(this, eTemp);
+                            ClsDragZoom eTemp = opeGetPositoion(this.eTemp);
+                            if (MyDragZoom != null) MyDragZoom(this, eTemp);
                         }
 
                     }
 
                     // The stored press data is cleared so the next press starts fresh.
-                    // mouseArgsTemp becomes null here, so anything that needs it must run above
+                    // eTemp becomes null here, so anything that needs it must run above
                     // this line.
                     PushedMouseButton = 0;
                     MouseDownPoint.PosX = 0;
                     MouseDownPoint.PosY = 0;
                     blnMouseBottunDown = false;
-                    mouseArgsTemp = null;
+                    this.eTemp = null;
                 }
                 else
                 {

@@ -336,11 +336,11 @@ namespace CALRIVEX.monitor.ImageWindow
                         return -99;//Scrapでエラー
                     }
 
-                    // When the ao handler is set, it replaces StartLive entirely and the result is
+                    // When the evPlayLive handler is set, it replaces StartLive entirely and the result is
                     // reported as 0.
-                    if (ao != null)
+                    if (evPlayLive != null)
                     {
-                        ao(this, new EventArgs());
+                        evPlayLive(this, new EventArgs());
                         ret = 0;
                     }
                     else

@@ -31,12 +31,12 @@ namespace CALRIVEX.monitor.ImageWindow
             {
                 if (this.windowsFormsHost2.Child != null)
                 {
-                    // With getPlayIconState 0 and an ap subscriber, the command goes out as an
+                    // With getPlayIconState 0 and an evPlayControl subscriber, the command goes out as an
                     // event and 0 is reported whatever the handler does. Only the UserPsapi engine
                     // receives mode; the other two engines only log it.
-                    if (getPlayIconState == 0 && this.ap != null)
+                    if (getPlayIconState == 0 && this.evPlayControl != null)
                     {
-                        this.ap(this, new PlayControlArgs(CommandB, speed));
+                        this.evPlayControl(this, new PlayControlArgs(CommandB, speed));
                         iRet = 0;
                     }
                     else
@@ -309,26 +309,26 @@ namespace CALRIVEX.monitor.ImageWindow
             {
                 if (this.windowsFormsHost2.Child != null)
                 {
-                    // The event route is tried only while getPlayIconState is 0 and au has a
+                    // The event route is tried only while getPlayIconState is 0 and evClearImage has a
                     // subscriber. In every other case the engine gets the call.
-                    if (getPlayIconState == 0 && this.au != null)
+                    if (getPlayIconState == 0 && this.evClearImage != null)
                     {
-                        // The flag is cleared before av is raised, so only a handler running
+                        // The flag is cleared before evCheckMonitorInfoRegisterd is raised, so only a handler running
                         // during this raise can set it. A value left over from an earlier call
                         // therefore cannot route this request. Events run synchronously, so the
                         // flag is final by the time it is checked below.
                         ASR500MulitLiveMonitorInfoRegisterd = false;
 
-                        if (this.av != null)
+                        if (this.evCheckMonitorInfoRegisterd != null)
                         {
-                            this.av(this, new EventArgs());
+                            this.evCheckMonitorInfoRegisterd(this, new EventArgs());
                         }
 
-                        // If a handler claimed the request, au receives the clear in place of the
+                        // If a handler claimed the request, evClearImage receives the clear in place of the
                         // engine. Otherwise the engine is cleared directly.
                         if (ASR500MulitLiveMonitorInfoRegisterd)
                         {
-                            this.au(this, new EventArgs());
+                            this.evClearImage(this, new EventArgs());
                         }
                         else
                         {
@@ -576,19 +576,19 @@ namespace CALRIVEX.monitor.ImageWindow
 
                 if (this.DeviceType == UserView.DeviceType_ASR500)
                 {
-                    if (getPlayIconState == 0 && this.ar != null)
+                    if (getPlayIconState == 0 && this.evGetPicturePosition != null)
                     {
-                        // This uses the same claim handshake as ClearImage. When ar takes the
+                        // This uses the same claim handshake as ClearImage. When evGetPicturePosition takes the
                         // request the getter returns 0, not a position read from the engine.
                         ASR500MulitLiveMonitorInfoRegisterd = false;
-                        if (this.av != null)
+                        if (this.evCheckMonitorInfoRegisterd != null)
                         {
-                            this.av(this, new EventArgs());
+                            this.evCheckMonitorInfoRegisterd(this, new EventArgs());
                         }
 
                         if (ASR500MulitLiveMonitorInfoRegisterd)
                         {
-                            this.ar(this, new EventArgs());
+                            this.evGetPicturePosition(this, new EventArgs());
                             return 0;
                         }
                         else
@@ -751,19 +751,19 @@ namespace CALRIVEX.monitor.ImageWindow
                 // the file format is not chosen here.
                 if (this.windowsFormsHost2.Child != null && !string.IsNullOrEmpty(fileName))
                 {
-                    if (getPlayIconState == 0 && this.at != null)
+                    if (getPlayIconState == 0 && this.evSaveImage != null)
                     {
                         // This uses the same claim handshake as ClearImage. A claimed save reports
-                        // 0 as soon as at is raised, whatever its handler does with the file.
+                        // 0 as soon as evSaveImage is raised, whatever its handler does with the file.
                         ASR500MulitLiveMonitorInfoRegisterd = false;
-                        if (this.av != null)
+                        if (this.evCheckMonitorInfoRegisterd != null)
                         {
-                            this.av(this, new EventArgs());
+                            this.evCheckMonitorInfoRegisterd(this, new EventArgs());
                         }
 
                         if (ASR500MulitLiveMonitorInfoRegisterd)
                         {
-                            this.at(this, new EventArgsString(fileName));
+                            this.evSaveImage(this, new EventArgsString(fileName));
                             iRet = 0;
                         }
                         else
@@ -812,19 +812,19 @@ namespace CALRIVEX.monitor.ImageWindow
             {
                 if (this.windowsFormsHost2.Child != null && !string.IsNullOrEmpty(fileName))
                 {
-                    if (getPlayIconState == 0 && this.at != null)
+                    if (getPlayIconState == 0 && this.evSaveImage != null)
                     {
                         // This is the same handshake as in SaveJpegImage, and a claimed save
                         // reports 0 the same way.
                         ASR500MulitLiveMonitorInfoRegisterd = false;
-                        if (this.av != null)
+                        if (this.evCheckMonitorInfoRegisterd != null)
                         {
-                            this.av(this, new EventArgs());
+                            this.evCheckMonitorInfoRegisterd(this, new EventArgs());
                         }
 
                         if (ASR500MulitLiveMonitorInfoRegisterd)
                         {
-                            this.at(this, new EventArgsString(fileName));
+                            this.evSaveImage(this, new EventArgsString(fileName));
                             iRet = 0;
                         }
                         else

@@ -5,8 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Forms;
 using CALRIVEX.Lib.ipropsapi;
-using CALRIVEX.Lib.VIAPI;
-using CALRIVEX.Lib.EvAPI;
+using CALRIVEX.Lib.VIApi;
+using CALRIVEX.Lib.EvApi;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using CALRIVEX.monitor.WriteLog;
@@ -14,13 +14,13 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Color = System.Windows.Media.Color;
 using LogLevel = CALRIVEX.Lib.WriteLog.LogLevel;
-using FaceDetectionAPI;
+using Lib_FaceTracking;
 using CALRIVEX.Lib.Common;
 
 
 using CALRIVEX.Lib.RemoteTransObject;
 using CALRIVEX.monitor.InformationBar;
-using CALRIVEX.Lib.Registry;
+using CALRIVEX.Lib.RegistryAccess;
 
 namespace CALRIVEX.monitor.ImageWindow
 {
@@ -480,9 +480,9 @@ namespace CALRIVEX.monitor.ImageWindow
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // イベントを発生させます
-            if (this.ae != null)
+            if (this.OnInforBarClick != null)
             {
-                this.ae(this, e);
+                this.OnInforBarClick(this, e);
             }
         }
 

@@ -92,14 +92,14 @@ namespace CALRIVEX.monitor.ImageWindow
         }
 
         /// <summary>
-        /// This forwards the face selection from the list window to the z subscriber with its
+        /// This forwards the face selection from the list window to the FaceThumbOperateEventHandler subscriber with its
         /// arguments unchanged. It returns true whether or not anyone is subscribed.
         /// </summary>
         private bool m_frmTlw_UCSetFaceImageCall(byte[] imageSource, int opeNo, int x, int y, int w, int h)
         {
-            if (z != null)
+            if (FaceThumbOperateEventHandler != null)
             {
-                z(imageSource, opeNo, x, y, w, h);
+                FaceThumbOperateEventHandler(imageSource, opeNo, x, y, w, h);
             }
 
             return true;
@@ -108,7 +108,7 @@ namespace CALRIVEX.monitor.ImageWindow
         #region Event Handler
 
         /// <summary>
-        /// This wraps an error into an EventObj with EventNo 1 and raises it through ab. errorCode
+        /// This wraps an error into an EventObj with EventNo 1 and raises it through MyOnError. errorCode
         /// is the value shown to the user, and errorCodeFull keeps the raw code from the device.
         /// </summary>
         private void sendMyOnError(int errorCode, string errorDescription,int errorCodeFull)
@@ -120,9 +120,9 @@ namespace CALRIVEX.monitor.ImageWindow
             eventObjAsm.ErrorNotice.ErrorCode = errorCode;
             eventObjAsm.ErrorNotice.ErrorMes = errorDescription;
             eventObjAsm.ErrorNotice.ErrorCodeFull = errorCodeFull;
-            if (ab != null)
+            if (MyOnError != null)
             {
-                ab(this, eventObjAsm);
+                MyOnError(this, eventObjAsm);
             }
 
             eventObjAsm = null;
@@ -244,13 +244,13 @@ namespace CALRIVEX.monitor.ImageWindow
                         //BUG:M0013413 END-
                         if (keyErrorCode == -2239)
                         {
-                            // The first -2239 only sets the flag. Every later one raises an, until
+                            // The first -2239 only sets the flag. Every later one raises MyOccuredChangeResolution, until
                             // something else resets _OccuredChangeResolution.
                             if (this._OccuredChangeResolution)
                             {
-                                if (this.an != null)
+                                if (this.MyOccuredChangeResolution != null)
                                 {
-                                    this.an(this, new EventArgs());
+                                    this.MyOccuredChangeResolution(this, new EventArgs());
                                 }
                             }
                             else
@@ -328,9 +328,9 @@ namespace CALRIVEX.monitor.ImageWindow
         private void UserView_OnPlayStatus(object sender, OnStatusArgs data)
         {
             lOutLog.OutputLog("[EVENT][UserView]ViewNum:" + viewNum.ToString() + " psapi_OnPlayStatus Status:[" + data.status.ToString() + "]", LogLevel.Info);
-            if (aa != null)
+            if (MyUserViewPlayStatus != null)
             {
-                aa(this, data);
+                MyUserViewPlayStatus(this, data);
             }
             data = null;
         }
@@ -382,7 +382,7 @@ namespace CALRIVEX.monitor.ImageWindow
         }
 
         /// <summary>
-        /// The device times are converted before the status is passed on through ag. A status whose
+        /// The device times are converted before the status is passed on through MyUserRecordStates. A status whose
         /// time fails to parse is not passed on. A status with no time at all is passed on
         /// unchanged.
         /// </summary>
@@ -457,7 +457,7 @@ namespace CALRIVEX.monitor.ImageWindow
                                             DateTimeFormatInfo ldtfi = DateTimeFormatInfo.CurrentInfo;
                                             // For example, a culture whose date separator is '.'
                                             // produces "2020.01.02". This turns it back into
-                                            // invariant '/' separators, so ag receives the same
+                                            // invariant '/' separators, so MyUserRecordStates receives the same
                                             // text in any culture.
                                             if (ldtfi.DateSeparator != DateTimeFormatInfo.InvariantInfo.DateSeparator)
                                             {
@@ -540,9 +540,9 @@ namespace CALRIVEX.monitor.ImageWindow
                     // nulled data is raised.
                     if (ret)
                     {
-                        if (ag != null)
+                        if (MyUserRecordStates != null)
                         { 
-                            ag(this, data);
+                            MyUserRecordStates(this, data);
                         }
                     }
                 }
@@ -555,9 +555,9 @@ namespace CALRIVEX.monitor.ImageWindow
             {
                 // With no time string, there is nothing to convert, so the data is passed on as it
                 // arrived.
-                if (ag != null)
+                if (MyUserRecordStates != null)
                 {
-                    ag(this, data);
+                    MyUserRecordStates(this, data);
                 }
             }
             data = null;
@@ -578,7 +578,7 @@ namespace CALRIVEX.monitor.ImageWindow
             {
                 lOutLog.OutputLog("### ASR500_OnRecordStatus: from another thread", LogLevel.Info);
                 // This is marshaled synchronously, so the device thread waits until the time
-                // conversion and the ag event have finished.
+                // conversion and the MyUserRecordStates event have finished.
                 this.Dispatcher.Invoke(new Action<object, CALRIVEX.Lib.EvApi.RecordStatus>(this.ASR500_OnRecordStatus), new object[] { sender, data0 });
             }
         }
@@ -604,15 +604,15 @@ namespace CALRIVEX.monitor.ImageWindow
         private void UserView_OnImageRefresh(object sender, NONEArgs data)
         {
             lOutLog.OutputLog("[EVENT][UserView]viewNum:" + viewNum.ToString() + " psapi_OnImageRefresh", LogLevel.Info);
-            // These flags are reset before notifying, so the am handler sees the refreshed state.
+            // These flags are reset before notifying, so the MyUserViewImageRefresh handler sees the refreshed state.
             OnImageRefreshEnable = 0;
             _InhibitGetBitmapImage = false;
-            if (am != null)
+            if (MyUserViewImageRefresh != null)
             {
                 System.Diagnostics.Trace.WriteLine("[EVENT][UserView]viewNum:" + viewNum.ToString() + " psapi_OnImageRefresh : BeginInvoke call(MyUserViewImageRefresh).");
                 // The refresh is queued to the dispatcher instead of being run here, so the caller
                 // is not blocked.
-                this.Dispatcher.BeginInvoke(am, this, new NONEArgs());
+                this.Dispatcher.BeginInvoke(MyUserViewImageRefresh, this, new NONEArgs());
             }
         }
 
@@ -628,12 +628,12 @@ namespace CALRIVEX.monitor.ImageWindow
                 {
                     try
                     {
-                        if (ad != null)
+                        if (MyUserViewRButtonClicked != null)
                         {
                             // Subscribers get their own copy of the arguments before the menu
                             // opens.
                             OnMouseArgs mouseArgs = new OnMouseArgs(e.button, e.shift, e.x, e.y);
-                            ad(this, mouseArgs);
+                            MyUserViewRButtonClicked(this, mouseArgs);
                             mouseArgs = null;
                         }
 

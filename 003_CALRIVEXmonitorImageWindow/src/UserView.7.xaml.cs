@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using MouseEventHandler = CALRIVEX.Lib.EvApi.MouseEventHandler;
 using MouseEventHandler1 = CALRIVEX.Lib.ipropsapi.MouseEventHandler;
-using MouseEventHandler2 = CALRIVEX.Lib.VIApi.MouseEventHandler;
 using LogLevel = CALRIVEX.Lib.WriteLog.LogLevel;
 #endregion
 
@@ -464,7 +463,7 @@ namespace CALRIVEX.monitor.ImageWindow
 				return PointY;
 			}
 
-			int i = this.StdResYNormal;
+			int i = StdResYNormal;
 			// h holds the picture width and w holds the picture height. Each is used only when the
 			// matching ImageResolution value is not positive.
 			int h = PicturePosBottomX - PicturePosTopX;
@@ -482,7 +481,7 @@ namespace CALRIVEX.monitor.ImageWindow
 			//--------------------
 			// 画像解像度Format情報の取得
 			//--------------------
-			string strImageResolutionFormat = this.GetImageResolution;
+			int strImageResolutionFormat = this.GetImageResolution;
 			// Widthにて判定
 			int iResolutionWidth = this.ImageResolutionWidth;
 			int iResolutionHeight = this.ImageResolutionHeight;
@@ -502,7 +501,7 @@ namespace CALRIVEX.monitor.ImageWindow
 				//--------------------------
 				// WIDEカメラ
 				//--------------------------
-				i = this.StdResYWide;
+				i = StdResYWide;
 			}
 			
 			// The Y resolution chosen above is the scale base, and the result is clamped to 0..i-1
@@ -549,14 +548,14 @@ namespace CALRIVEX.monitor.ImageWindow
 				// DragZoom/ FecthingCornerCutCamera 判定処理
 				bool bDragZoom = false;
 				// A drag box is drawn only when every one of these holds. The digital zoom must
-				// equal MIN_TIMER_INTERVAL and the error mark must be visible. In addition, either
+				// equal MIN_TIMER_INTERVAL and the error mark must be hidden. In addition, either
 				// the model is in IproForDragzoom with play icon state 0, or the view is in
 				// fisheye mode with a nonzero crop style.
-				if (this.DigitalZoom == MIN_TIMER_INTERVAL && this.ErrorMarkVisible && this.getPlayIconState == 0  && this.IproForDragzoom.Contains(this.Model))
+				if (this.DigitalZoom == MIN_TIMER_INTERVAL && this.ErrorMarkVisible != Visibility.Visible && this.getPlayIconState == 0  && this.IproForDragzoom.Contains(this.Model))
 				{
 					bDragZoom = true;
 				}
-				else if (this.DigitalZoom == MIN_TIMER_INTERVAL && this.ErrorMarkVisible && IsFisheyeMode() && GetFCropStyle() != 0)  // Added for FisheyeSupport
+				else if (this.DigitalZoom == MIN_TIMER_INTERVAL && this.ErrorMarkVisible != Visibility.Visible && IsFisheyeMode() && GetFCropStyle() != 0)  // Added for FisheyeSupport
 				{
 					bDragZoom = true;
 				}
@@ -716,7 +715,7 @@ namespace CALRIVEX.monitor.ImageWindow
 		#region イベント_DoubleClick_IPRO
 		private void UserView_DblClick(object sender, CALRIVEX.Lib.ipropsapi.OnMouseArgs e)
 		{
-			if( this.OnMouseDoubleClick != null )
+			if( this.MyUserDblClicked != null )
 			{
 				// This flag is set only when a double-click subscriber exists, and it is set
 				// before that subscriber runs.
@@ -725,7 +724,7 @@ namespace CALRIVEX.monitor.ImageWindow
 				//----------
 				// この関数を呼び出した側にイベント処理を任せる
 				//----------
-				this.OnMouseDoubleClick(this, e);
+				this.MyUserDblClicked(this, e);
 			}
 		}
 		#endregion
@@ -779,9 +778,9 @@ namespace CALRIVEX.monitor.ImageWindow
 				if (0 < mousePoint.X && mousePoint.X < this.windowsFormsHost1.ActualWidth && 0 < mousePoint.Y && mousePoint.Y < this.windowsFormsHost1.ActualHeight)
 				{
 					// この関数を呼び出した側にイベント処理を任せる
-					if (this.OnMouseWheel != null)
+					if (this.MyUserViewMouseWheel != null)
 					{
-						this.OnMouseWheel(this, e);
+						this.MyUserViewMouseWheel(this, e);
 					}
 				}
 			}
@@ -843,10 +842,10 @@ namespace CALRIVEX.monitor.ImageWindow
 			lOutLog.OutputLog("[EVENT][UserView]ViewNum:" + viewNum.ToString ()+ " bgw_RunWorkerCompleted", LogLevel.Debug);
 
 			// この関数を呼び出した側にイベント処理を任せる
-			if (this.bgw_Complete != null)
+			if (this.OnStopLive != null)
 			{
 				// Completion is relayed to the owner only if a handler is attached.
-				this.bgw_Complete(this, e);
+				this.OnStopLive(this, e);
 			}
 		}
 		
@@ -863,7 +862,7 @@ namespace CALRIVEX.monitor.ImageWindow
 				{
 					// 負荷を考慮して、sleepを入れる。bgwスレッド内のみ。
 					// イベントハンドラ内で待つのは、この場合UIに影響出るため上記処理をしている。
-					System.Threading.Thread.Sleep((int)this.DeviceType_ASR500);	
+					System.Threading.Thread.Sleep((int)DeviceType_ASR500);	
 				}
 			}
 
@@ -898,7 +897,7 @@ namespace CALRIVEX.monitor.ImageWindow
 			//-----------------------------------
 			// [VisualOSD] Added for VisualOSD_R1
 			//-----------------------------------
-			if( this.DeviceType != this.DeviceType_ASR500 && this.windowsFormsHost1.Child != null )
+			if( this.DeviceType != DeviceType_ASR500 && this.windowsFormsHost1.Child != null )
 			{
 				for( int iIndex = 1; iIndex < 4; iIndex ++ )
 				{

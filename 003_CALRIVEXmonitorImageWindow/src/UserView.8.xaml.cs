@@ -1549,14 +1549,14 @@ namespace CALRIVEX.monitor.ImageWindow
                     userViAPI.Mute = value;
                 }
 
-                // The aw notification is raised only after every backend has the new mute value,
+                // The evMute notification is raised only after every backend has the new mute value,
                 // so handlers see the updated state. It is raised only for ASR500 when viewNum is
                 // 0.
                 if ((DeviceType == UserView.DeviceType_ASR500) &&
                     (viewNum == 0))
                 {
-                    if (aw != null)
-                        aw(this, new EventArgs());
+                    if (evMute != null)
+                        evMute(this, new EventArgs());
                 }
             }
         }

@@ -15,7 +15,8 @@ using System.Net.Sockets;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Resources;
-using CALRIVEX.Lib.Registry;
+using CALRIVEX.Lib.RegistryAccess;
+using Lib_FaceTracking;
 using System.Drawing;
 using System.IO;
 using System.Collections.ObjectModel;
@@ -382,6 +383,7 @@ namespace CALRIVEX.monitor.ImageWindow
 
         private InstallationMethodType _InstallationMethod = InstallationMethodType.Other;
 
+        private bool _contentLoaded;
         internal UserView UsrView;
         internal Border viewBorder;
         internal Border AlarmBorder;

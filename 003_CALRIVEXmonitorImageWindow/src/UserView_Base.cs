@@ -9,6 +9,7 @@ using System.Windows.Threading;
 using CALRIVEX.Lib.Common;
 using CALRIVEX.Lib.ipropsapi;
 using CALRIVEX.Lib.RemoteTransObject;
+using Lib_FaceTracking;
 
 namespace CALRIVEX.monitor.ImageWindow
 {
@@ -63,7 +64,7 @@ namespace CALRIVEX.monitor.ImageWindow
                 }));
             }
         }
-        public void setPlayIconState(int state, int step)
+        public void setPlayIconState(int state, int step = 0)
         {
             if (this.UsrViewTitle.Dispatcher.CheckAccess())
             {
@@ -111,9 +112,9 @@ namespace CALRIVEX.monitor.ImageWindow
                 // one report.
                 timer.Stop();
                 int iSpeed = GetPlayStatus;
-                if (this.playConfirmHandler != null)
+                if (this.MyPlayStatusConfirm != null)
                 {
-                    this.playConfirmHandler(this, iSpeed);
+                    this.MyPlayStatusConfirm(this, iSpeed);
                 }
             }
         }
@@ -446,8 +447,8 @@ namespace CALRIVEX.monitor.ImageWindow
 
                 this.FaceThumbnailListShow();
 
-                if (FaceDetectCompletedCallback != null) {
-                    FaceDetectCompletedCallback(null, null);
+                if (FaceTrackingEndEvent != null) {
+                    FaceTrackingEndEvent(null, null);
                 }
             }
 

@@ -19,7 +19,7 @@ namespace CALRIVEX.monitor.ImageWindow
     public partial class UserView : UserControl, IDisposable
     {
         #region enum
-        public enum InstallationMethodType { Ceiling, Wall, UpsideDown };
+        public enum InstallationMethodType { Ceiling, Wall, UpsideDown, Other };
         #endregion
 
         /// <summary>
