@@ -9,10 +9,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Data;
-using Lib_PropertyControlAPI;
-using Lib_EvAPI;
-using CALRIVEX.control.GUI.RPanel.DispApiCtrl;
-using Lib_VIAPI;
+using CALRIVEX.Lib.ipropsapi;
+using CALRIVEX.Lib.EvApi;
+using CALRIVEX.Lib.VIApi;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.IO;
@@ -21,7 +20,6 @@ using CALRIVEX.Lib.ResolveHost;
 using CALRIVEX.Lib.Common;
 using CALRIVEX.Lib.XML;
 using CALRIVEX.Lib.OperationLog;
-using CALRIVEX.control.GUI.Common;
 
 namespace CALRIVEX.control.GUI.LPanel
 {

@@ -349,7 +349,7 @@ namespace CALRIVEX.control.GUI.LPanel
             }
             else
             {
-                _MyDispatcher.Invoke((Action)(() =>
+                _MyDispatcher.Invoke(DispatcherPriority.Send, (Action)(() =>
                 {
                     LiveStart(unitid, cameraid);
                 }));
@@ -534,13 +534,17 @@ namespace CALRIVEX.control.GUI.LPanel
                 }));
             }
         }
+        // The controls are never shown; their window is made here, on the dispatcher thread, so
+        // that the image-check timers (SynchronizingObject) report back on this thread.
         private void InitialUserEvapi()
         {
             _evapi = new UserEvAPI();
+            _evapi.CreateControl();
         }
         private void InitialUserViapi()
         {
             _viapi = new CALRIVEX.Lib.VIApi.UserVIAPI();
+            _viapi.CreateControl();
         }
 
         /// <summary>

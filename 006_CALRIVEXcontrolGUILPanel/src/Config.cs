@@ -145,7 +145,7 @@ namespace CALRIVEX.control.GUI.LPanel
                 else
                 {
                     CommonInfo.WindowSize = setting_default.CommonInfo.WindowSize;
-                    CommonInfo.IsValidSize = true;
+                    CommonInfo.IsValidSize = false;
                     isFailLoad = true;
                 }
 

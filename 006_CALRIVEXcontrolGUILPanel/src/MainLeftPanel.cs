@@ -11,7 +11,6 @@ using CALRIVEX.Lib.RemoteTransObject;
 using CALRIVEX.Lib.Common;
 using System.Windows.Media.Animation;
 using System.Diagnostics;
-using XAnalizer;
 using System;
 using System.Collections.Generic;
 using CALRIVEX.control.GUI.WriteLog;

@@ -13,6 +13,7 @@ using CALRIVEX.Lib.XML;
 
 namespace CALRIVEX.control.GUI.LPanel
 {
+#if false // the copy in MonitorControlPostedDragDropImage.cs (System.Drawing image) is the one its callers use
     /// <summary>
     /// One pending dropped image with its target. A value of -1 in Area, MonID or CamID means
     /// nothing is pending.
@@ -29,6 +30,7 @@ namespace CALRIVEX.control.GUI.LPanel
             Img = null;
         }
     }
+#endif
 
 
     /// <summary>
@@ -609,7 +611,7 @@ namespace CALRIVEX.control.GUI.LPanel
 
                 MonitorControlLayoutData layoutData = selectedLayout.GetLayoutData();
                 string title = layoutData.Title;
-                string model = layoutData.Model;
+                string model = layoutData.Model ?? string.Empty;
                 if (model.Contains("ASM970"))
                 {
                     msw.SelectMonitorID(MonDevice.ASM);
