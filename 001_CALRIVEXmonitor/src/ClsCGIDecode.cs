@@ -907,6 +907,7 @@ namespace CALRIVEX.monitor
 									break;
 								case 16:
 									// NDR-HD3 : HD3<Model of Rec>, NDR-NT3 : NT3<Model of Enc>
+									viewNum = getNumInString(strCGIP_) - 1;
 									if (viewNum < 0 || viewNum > 15) break;
 									string tmpModel = HttpUtility.UrlDecode(strCGIP[i][1]);
 									if (!MonSetInf.ContainsKey(viewNum))
@@ -921,6 +922,8 @@ namespace CALRIVEX.monitor
 									}
 									break;
 								case 18:
+									viewNum = getNumInString(strCGIP_) - 1;
+									if (viewNum < 0 || viewNum > 15) break; // Index out of range
 									MonTourUpdate[viewNum] = strCGIP[i][1];
 									break;
 								default:

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using CALRIVEX.monitor.RemoteTransObject;
 using CALRIVEX.monitor.ImageWindow;
 using CALRIVEX.monitor.WriteLog;
-using ASM970.Ctrl.LPanel;
 using CALRIVEX.Lib.XML;
 using CALRIVEX.Lib.WriteLog;
 
@@ -23,6 +22,7 @@ namespace CALRIVEX.monitor
 		void View_MyPopupMenuEvent(object sender, int actionType)
 		{
 			CALRIVEX.Lib.RemoteTransObject.EventObj e = new CALRIVEX.Lib.RemoteTransObject.EventObj();
+			e.FunctionNo = -1;		// nothing is sent unless the action sets a function number
 
 			switch (actionType)
 			{
@@ -192,8 +192,7 @@ namespace CALRIVEX.monitor
 						int fe = 0;
 						int feh = 0;
 						// Face-tracking actions always read the thumbnail from view 0. When
-						// GetFaceTrack fails, FunctionNo stays at its EventObj default and is sent
-						// as that value.
+						// GetFaceTrack fails, nothing is sent.
 						if (UserViewCtrls[0].GetFaceTrack(ref fev, ref hw, ref hwf, ref fe, ref feh))
 						{
 							StartFaceTrack(2);

@@ -9,24 +9,20 @@ using System.Windows.Interop;
 using System.Collections.Generic;
 
 using CALRIVEX.monitor.ImageWindow;
-using CALRIVEX.Lib.VIAPI;
-using CALRIVEX.Lib.VIAPI.CommonRule;
+using CALRIVEX.Lib.VIApi;
 using CALRIVEX.monitor.RemoteTransObject;
 using CALRIVEX.Lib.RemoteTransObject;
 using CALRIVEX.monitor.WriteLog;
 using CALRIVEX.Lib.WriteLog;
-using CALRIVEX.monitor.OperationLog;
-using CALRIVEX.Lib.Registry;
+using CALRIVEX.Lib.OperationLog;
+using CALRIVEX.Lib.RegistryAccess;
 
 using System.Net;
-using ResolveHostLib;
+using CALRIVEX.Lib.ResolveHost;
 using CALRIVEX.Lib.Common;
 using System.Diagnostics;
-using CALRIVEX.monitor.SelectInfoWindow;
-using ASM970Ctrl.LPanel;
 using System.Xml.Linq;
 using CALRIVEX.Lib.XML;
-using CALRIVEX.Lib.VIAPI.MediaTrack;
 #endregion
 
 namespace CALRIVEX.monitor
@@ -44,7 +40,7 @@ namespace CALRIVEX.monitor
         /// </summary>
         /// <param name="viewNum">制御側表示番号</param>
         /// <param name="nesProcSend">処理要求通知文内容を送信する/しない (true:送信する/false:送信しない)</param>
-        private void opeLiveLocal(int viewNum, bool nesProcSend)
+        private void opeLiveLocal(int viewNum, bool nesProcSend = true)
         {
             try
             {

@@ -3,19 +3,13 @@ using System.Windows;
 using System.Windows.Threading;
 using CALRIVEX.Lib.Common;
 using CALRIVEX.Lib.RemoteTransObject;
-using CALRIVEX.Lib.RemoteTransObject.Exception;
 using CALRIVEX.Lib.WriteLog;
 using CALRIVEX.Lib.XML;
-using CALRIVEX.Lib.XML.Common;
-using CALRIVEX.monitor.DBIO;
 using CALRIVEX.monitor.ImageWindow;
 using CALRIVEX.monitor.RemoteTransObject;
 using System.Collections.Generic;
 using CALRIVEX.monitor.WriteLog;
 using System.Windows.Documents;
-using CALRIVEX.monitor.imgCroppingFromPTZ;
-using CALRIVEX.monitor.Common;
-using CALRIVEX.monitor.PTZ;
 using System.Management;
 using System.Windows.Controls;
 
@@ -112,6 +106,12 @@ namespace CALRIVEX.monitor
         private void CgiDecoeder_MonDivEvent(object sender, clsCGIParts MonDivState)
         {
             OutputLog.OutputLog("[EVENT]CgiDecoeder_MonDivEvent", LogLevel.DEBUG);
+            // The CGI events arrive on the listener thread; the tiles are changed on the window's.
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(() => CgiDecoeder_MonDivEvent(sender, MonDivState)));
+                return;
+            }
 
             var isChgDivide_Count = false;
 
@@ -380,6 +380,7 @@ namespace CALRIVEX.monitor
                     {
                         //登録済みIP=別CH表示
                         var handle = idicip[Control.IPAddr];
+                        tmpStart = handle;
                         if (handle > -1)
                         {
                             opeSetSmoothFastPlay(Control.viewNum);
@@ -414,7 +415,7 @@ namespace CALRIVEX.monitor
 
                     // Synchronized views are not played here. They all start together in the loop
                     // after this one.
-                    if (!blnSyncPlay)
+                    if (Control.getSyncMarkVisible != System.Windows.Visibility.Visible)
                     {
                         VEStart(Control.viewNum, false);
                         if (Control.DeviceType == DeviceType_VISVR) Control.curVISVRCamID = RecRdd_GetVISVRCamID(Control.IPAddr, Control.HttpPort, Control.DispCH, System.DateTime.UtcNow);
@@ -461,7 +462,6 @@ namespace CALRIVEX.monitor
 
                     continue;
                 }
-                if (blnSyncPlay) blnSyncPlay = false;
 
                 // Views without a PSAPI address set are not reconnected live.
                 if (string.IsNullOrEmpty(Control.ViewPSAPISet.IPAddress))
@@ -922,6 +922,11 @@ namespace CALRIVEX.monitor
         /// </summary>
         private void CgiDecoeder_TourStatusEvent(object sender, Dictionary<int, string> TourStatusList)
         {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(() => CgiDecoeder_TourStatusEvent(sender, TourStatusList)));
+                return;
+            }
             List<int> blnARList = new List<int>();
             int tmpLog;
 

@@ -9,11 +9,9 @@ using System.Globalization;
 using System.Diagnostics;
 using System.Windows.Threading;
 
-using ASM970.Common;
 // DLL追加 2012.03.30
 using CALRIVEX.monitor.ImageWindow;
 using CALRIVEX.monitor.RemoteTransObject;
-using CALRIVEX.monitor.ImageWindow.XmlSetting;
 using CALRIVEX.monitor.ImageWindow.Supplement;
 using CALRIVEX.Lib.Common;
 using CALRIVEX.monitor.WriteLog;
@@ -26,7 +24,7 @@ using CALRIVEX.Lib.ipropsapi;
 using CALRIVEX.Lib.OperationLog;
 
 //* 2014.12.05 Add For RelayRec
-using CALRIVEX.Lib.Registry;
+using CALRIVEX.Lib.RegistryAccess;
 //* 2014.12.05
 
 using System.Xml.Linq;                                      // 2014.10.22 Add ASM970改修対応
@@ -229,7 +227,7 @@ namespace CALRIVEX.monitor
                     {
                         // The CGI side is told that this view is back in NULL play state so its
                         // reported status matches the view.
-                        this.CgiDecoeder.setPlayState(viewNum, (int)this.CgiDecoeder.CGIPLAYStatus[(int)ENUM_PLAY_STATUS.NULL]);
+                        this.CgiDecoeder.setPlayState(viewNum, this.CgiDecoeder.CGIPLAYStatus[(int)ENUM_PLAY_STATUS.NULL]);
                     }
                     // 2011/09/06 Add END
                 }

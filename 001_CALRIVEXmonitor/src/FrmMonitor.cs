@@ -44,7 +44,7 @@ namespace CALRIVEX.monitor
             // Only owned windows of type msgDialog are closed here; every other owned window is
             // left for Shutdown to handle. The loop indexes OwnedWindows by position, so each
             // dialog is cast again after the null test.
-            for (int n = 0; n < OwnedWindows.Count; n++)
+            for (int n = OwnedWindows.Count - 1; n >= 0; n--)
             {
                 if (OwnedWindows[n] as msgDialog == null)
                     continue;

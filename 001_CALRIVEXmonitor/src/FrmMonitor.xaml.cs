@@ -1,16 +1,12 @@
 using CALRIVEX.Lib.EvApi;
-using CALRIVEX.Lib.FileAccess;
 using CALRIVEX.Lib.ipropsapi;
 using CALRIVEX.Lib.OperationLog;
 using CALRIVEX.Lib.RegistryAccess;
 using CALRIVEX.Lib.RemoteTransObject;
 using CALRIVEX.Lib.ResolveHost;
 using CALRIVEX.monitor.ImageWindow;
-using CALRIVEX.monitor.JpqFileControl;
 using CALRIVEX.monitor.RemoteTransObject;
 using CALRIVEX.monitor.WriteLog;
-using Lib_EvAPI;
-using Lib_RemoteTransObject;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -106,7 +102,7 @@ namespace CALRIVEX.monitor
 
             int total_args = cmdMonitorArgument.Length - 1;
             //コマンドラインのウィンドウ番号を取得
-            MonitorWindowNumber = (int.Parse(cmdMonitorArgument[total_args])) + 1;
+            MonitorWindowNumber = (int.TryParse(cmdMonitorArgument[total_args], out int windowIndex) ? windowIndex : 0) + 1;
             // The log must exist before anything else runs, because every later step, including
             // the catch block, writes through it.
             OutputLog = new ClsOutputLog(MonitorWindowNumber);
