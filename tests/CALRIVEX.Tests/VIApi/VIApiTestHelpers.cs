@@ -52,12 +52,10 @@ namespace CALRIVEX.Tests.VIApi
             {
                 marshal = new Control();
                 marshal.CreateControl();
-                marshal.BeginInvoke(new Action(() =>
-                {
-                    // Mono's WinForms context posts to the first UI thread of the process; give this one its own
-                    SynchronizationContext.SetSynchronizationContext(new ControlContext(marshal));
-                    running.Set();
-                }));
+                // Mono's WinForms context posts to the process's first UI thread (whichever test made the first
+                // control); give this one its own, set outside any callback (set in one, it ends with it)
+                SynchronizationContext.SetSynchronizationContext(new ControlContext(marshal));
+                marshal.BeginInvoke(new Action(() => running.Set()));
                 Application.Run();
             });
             thread.SetApartmentState(ApartmentState.STA);
