@@ -13,8 +13,6 @@ namespace CALRIVEX.Lib.Cu950
     /// </summary>
     internal class Cu950LcdDisplay
     {
-        private const char STX = (char)0x02;
-        private const char ETX = (char)0x03;
         private const int LINE_LENGTH = 20;
         // Numbers of up to 4 digits on the main screen and the camera menu.
         private const long DIGIT_DISPLAY_MAIN = 10000;
@@ -406,7 +404,7 @@ namespace CALRIVEX.Lib.Cu950
 
         private static string Frame(char command, string text)
         {
-            return STX + command.ToString() + text.PadRight(LINE_LENGTH).Substring(0, LINE_LENGTH) + ETX;
+            return Cu950TcpTransport.STX + command.ToString() + text.PadRight(LINE_LENGTH).Substring(0, LINE_LENGTH) + Cu950TcpTransport.ETX;
         }
     }
 }

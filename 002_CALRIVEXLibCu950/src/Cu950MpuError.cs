@@ -8,7 +8,6 @@ namespace CALRIVEX.Lib.Cu950
     {
         private int _errorCode;
         private int _requestType;
-        private int _requestID;
 
         /// <summary>
         /// 0 means no error.
@@ -26,19 +25,10 @@ namespace CALRIVEX.Lib.Cu950
             get { return this._requestType; }
         }
 
-        /// <summary>
-        /// ID of the request that failed; -1 none.
-        /// </summary>
-        public int RequestID
-        {
-            get { return this._requestID; }
-        }
-
         public Cu950MpuError(int errorCode, int requestType, int requestID)
         {
             this._errorCode = errorCode;
             this._requestType = requestType;
-            this._requestID = requestID;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Cu950Example
     /// Starts the CU-950 link (port 7001), prints every event it raises, and hands in the MPU
     /// notices typed on the input, one a line:
     ///   status mon=2 cam=15 dvr=0 dvrplay=0 ndrplay=0 tour=-1 pause=0 osd=0 lock=0 alarm=3 alarmstatus=2
-    ///   error CODE [REQUESTTYPE [REQUESTID]]
+    ///   error CODE [REQUESTTYPE]
     ///   alarm ID=STATE [ID=STATE ...]        (state 2 or 3: alarm on)
     ///   quit
     /// </summary>
@@ -60,7 +60,7 @@ namespace Cu950Example
                     break;
                 case "error":
                     controller.RecvMpuError(new Cu950MpuError(int.Parse(words[1]),
-                        words.Length > 2 ? int.Parse(words[2]) : -1, words.Length > 3 ? int.Parse(words[3]) : -1));
+                        words.Length > 2 ? int.Parse(words[2]) : -1, -1));
                     break;
                 case "alarm":
                     List<int> ids = new List<int>();

@@ -8,7 +8,7 @@ using System.Threading;
 namespace Cu950Device
 {
     /// <summary>
-    /// Cu950Device [--host H] [--port P] [ITEM ...], then the same items on the input, one a line.
+    /// Cu950Device [ITEM ...], then the same items on the input, one a line.
     /// An item is a frame payload (keys A&lt;k&gt;+ / A&lt;k&gt;-, joystick B..., jog/shuttle C...) or
     /// wait:MS. Every frame goes out as STX payload ETX; "@CU650" is sent once a second.
     /// </summary>
@@ -18,23 +18,14 @@ namespace Cu950Device
 
         private static int Main(string[] args)
         {
-            string host = "127.0.0.1";
-            int port = 7001;
-            int first = 0;
-            for (; first + 1 < args.Length && args[first].StartsWith("--"); first += 2)
-            {
-                if (args[first] == "--host") host = args[first + 1];
-                else if (args[first] == "--port") port = int.Parse(args[first + 1]);
-            }
-
             _tcp = new TcpClient { NoDelay = true };
-            _tcp.Connect(host, port);
-            Console.WriteLine("connected to " + host + ":" + port);
+            _tcp.Connect("127.0.0.1", 7001);
+            Console.WriteLine("connected to 127.0.0.1:7001");
             new Thread(Receive) { IsBackground = true }.Start();
             using (new Timer(_ => Send("@CU650"), null, 0, 1000))
             {
-                for (int i = first; i < args.Length; i++)
-                    Do(args[i]);
+                foreach (string arg in args)
+                    Do(arg);
                 string line;
                 while ((line = Console.ReadLine()) != null)
                     Do(line.Trim());

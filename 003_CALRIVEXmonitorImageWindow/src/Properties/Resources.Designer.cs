@@ -2,7 +2,6 @@ namespace CALRIVEX.monitor.ImageWindow.Properties {
     /// <summary>The tiles' texts (Resources.resx): the visibility-enhancement label and the print captions.</summary>
     internal class Resources {
         private static global::System.Resources.ResourceManager resourceMan;
-        private static global::System.Globalization.CultureInfo resourceCulture;
 
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
@@ -13,24 +12,19 @@ namespace CALRIVEX.monitor.ImageWindow.Properties {
             }
         }
 
-        internal static global::System.Globalization.CultureInfo Culture {
-            get { return resourceCulture; }
-            set { resourceCulture = value; }
-        }
-
         /// <summary>Label shown on the image while visibility enhancement runs.</summary>
         internal static string msg2054 {
-            get { return ResourceManager.GetString("msg2054", resourceCulture); }
+            get { return ResourceManager.GetString("msg2054"); }
         }
 
         /// <summary>Print caption of the date and time row.</summary>
         internal static string msg2118 {
-            get { return ResourceManager.GetString("msg2118", resourceCulture); }
+            get { return ResourceManager.GetString("msg2118"); }
         }
 
         /// <summary>Print caption of the title row.</summary>
         internal static string msg2119 {
-            get { return ResourceManager.GetString("msg2119", resourceCulture); }
+            get { return ResourceManager.GetString("msg2119"); }
         }
     }
 }

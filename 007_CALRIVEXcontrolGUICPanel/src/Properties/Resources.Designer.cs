@@ -2,7 +2,6 @@ namespace CALRIVEX.control.GUI.CPanel.Properties {
     /// <summary>The panel's texts (Resources.resx): the video-server preset register/delete confirmations.</summary>
     internal class Resources {
         private static global::System.Resources.ResourceManager resourceMan;
-        private static global::System.Globalization.CultureInfo resourceCulture;
 
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
@@ -13,41 +12,36 @@ namespace CALRIVEX.control.GUI.CPanel.Properties {
             }
         }
 
-        internal static global::System.Globalization.CultureInfo Culture {
-            get { return resourceCulture; }
-            set { resourceCulture = value; }
-        }
-
         internal static string msg1467 {
-            get { return ResourceManager.GetString("msg1467", resourceCulture); }
+            get { return ResourceManager.GetString("msg1467"); }
         }
 
         internal static string msg1468 {
-            get { return ResourceManager.GetString("msg1468", resourceCulture); }
+            get { return ResourceManager.GetString("msg1468"); }
         }
 
         internal static string msg1469 {
-            get { return ResourceManager.GetString("msg1469", resourceCulture); }
+            get { return ResourceManager.GetString("msg1469"); }
         }
 
         internal static string msg1470 {
-            get { return ResourceManager.GetString("msg1470", resourceCulture); }
+            get { return ResourceManager.GetString("msg1470"); }
         }
 
         internal static string msg1471 {
-            get { return ResourceManager.GetString("msg1471", resourceCulture); }
+            get { return ResourceManager.GetString("msg1471"); }
         }
 
         internal static string msg1472 {
-            get { return ResourceManager.GetString("msg1472", resourceCulture); }
+            get { return ResourceManager.GetString("msg1472"); }
         }
 
         internal static string msg1473 {
-            get { return ResourceManager.GetString("msg1473", resourceCulture); }
+            get { return ResourceManager.GetString("msg1473"); }
         }
 
         internal static string msg1474 {
-            get { return ResourceManager.GetString("msg1474", resourceCulture); }
+            get { return ResourceManager.GetString("msg1474"); }
         }
     }
 }

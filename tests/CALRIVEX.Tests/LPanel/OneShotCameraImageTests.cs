@@ -152,7 +152,7 @@ namespace CALRIVEX.Tests.LPanel
         }
 
         [Fact]
-        public void GetsTheThumbnailOfAVideoServerCamera()
+        public void GetsTheThumbnailOfAVideoServerCameraOrNoneAfterTheTimeout()
         {
             using (StandInServer server = new StandInServer())
             {
@@ -161,13 +161,9 @@ namespace CALRIVEX.Tests.LPanel
                 Assert.True(result.OnRequestThread);
                 Assert.False(result.StillProcessing);
             }
-        }
 
-        [Fact]
-        public void ReportsNoImageAfterTheTimeoutWhenTheServerDoesNotAnswer()
-        {
-            // Takes the connection and never answers; on a port below 32768, as the video-server
-            // client passes ports as a short.
+            // A server that takes the connection and never answers; on a port below 32768, as the
+            // video-server client passes ports as a short.
             TcpListener silent = null;
             for (Random rnd = new Random(); silent == null;)
             {

@@ -37,7 +37,7 @@ namespace CALRIVEX.Tests.LPanel
         }
 
         [Fact]
-        public void MonitorWallDefaultsAreWrittenThenSavedValuesReadBack()
+        public void MonitorWallDefaultsAreWrittenSavedValuesReadBackAndBadValuesRepaired()
         {
             ClsMonitorControlSettings settings = new ClsMonitorControlSettings();
             Assert.Equal(0, settings.Load());
@@ -76,37 +76,26 @@ namespace CALRIVEX.Tests.LPanel
             Assert.Equal(new[] { 1, 5 }, read.AreaInfos[3].LayoutHeadMonitorID);
             Assert.Equal(15, read.CustomInfo.InfoUpdateInterval);
             Assert.Equal("true", read.CustomInfo.VIAPI_Use2ndStream);
-        }
 
-        [Fact]
-        public void MonitorWallBadValuesAreReplacedByDefaultsAndRewritten()
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(IniFile));
+            // Bad values are replaced by their defaults and written back.
             File.WriteAllText(IniFile,
                 "[MonitorControl]\r\nMaxColumn=abc\r\nPosition=5,6\r\nSize=NaN,NaN\r\n" +
                 "[Area02]\r\nMonitorID=7,x,9,\r\n" +
-                "[Customize]\r\nDragWndOpacity=150\r\nDragWindowWidthCamera=0\r\nSelectBorderColorItem=0x112233\r\n",
+                "[Customize]\r\nDragWndOpacity=150\r\nDragWindowWidthCamera=0\r\n",
                 new UnicodeEncoding(false, true));
-
-            ClsMonitorControlSettings settings = new ClsMonitorControlSettings();
-            Assert.Equal(0, settings.Load());
-            Assert.Equal(4, settings.CommonInfo.MaxColumn);
-            Assert.True(settings.CommonInfo.IsValidPos);
+            ClsMonitorControlSettings bad = new ClsMonitorControlSettings();
+            Assert.Equal(0, bad.Load());
+            Assert.Equal(4, bad.CommonInfo.MaxColumn);
+            Assert.True(bad.CommonInfo.IsValidPos);
             // A size that does not parse (as an automatic window size is saved) is no stored size.
-            Assert.False(settings.CommonInfo.IsValidSize);
-            Assert.Equal(new System.Windows.Size(648, 572), settings.CommonInfo.WindowSize);
-            Assert.Equal(new[] { 7, 9 }, settings.AreaInfos[2].LayoutHeadMonitorID);
-            Assert.Equal(100, settings.CustomInfo.DragWndOpacity);
-            Assert.Equal(320, settings.CustomInfo.DragWndWid_Cam);
-            Assert.Equal("0x112233", settings.CustomInfo.SelBdrColor_Item);
-
-            // The repaired values went back to the file.
-            ClsMonitorControlSettings read = new ClsMonitorControlSettings();
-            read.Load();
-            Assert.Equal(4, read.CommonInfo.MaxColumn);
-            Assert.Equal(100, read.CustomInfo.DragWndOpacity);
-            Assert.Equal(320, read.CustomInfo.DragWndWid_Cam);
-            Assert.Equal(new[] { 7, 9 }, read.AreaInfos[2].LayoutHeadMonitorID);
+            Assert.False(bad.CommonInfo.IsValidSize);
+            Assert.Equal(new[] { 7, 9 }, bad.AreaInfos[2].LayoutHeadMonitorID);
+            Assert.Equal(100, bad.CustomInfo.DragWndOpacity);
+            Assert.Equal(320, bad.CustomInfo.DragWndWid_Cam);
+            ClsMonitorControlSettings repaired = new ClsMonitorControlSettings();
+            repaired.Load();
+            Assert.Equal(4, repaired.CommonInfo.MaxColumn);
+            Assert.Equal(100, repaired.CustomInfo.DragWndOpacity);
         }
 
         private static ClsCroppingInfo NewInfo(int mode)

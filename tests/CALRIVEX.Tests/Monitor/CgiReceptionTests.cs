@@ -72,7 +72,7 @@ namespace CALRIVEX.Tests.Monitor
         }
 
         [Fact]
-        public void LiveRequestAssignsTheCameraToTheViewAndIsAnsweredWithTheStates()
+        public void LivePlayAvmdAndAsmctrlRequestsRaiseTheirEventsAndOtherClientsAreRefused()
         {
             int port = Start("127.0.0.1");
             Dictionary<int, ClsPSAPISetting> set = null;
@@ -97,18 +97,14 @@ namespace CALRIVEX.Tests.Monitor
             Assert.Equal("Gate A", disp[1].TITLE);
             Assert.Equal("red", disp[1].ALARM);
             Assert.Equal("1", div.PATTERN);
-        }
 
-        [Fact]
-        public void PlayAvmdAndAsmctrlRequestsRaiseTheirEvents()
-        {
-            int port = Start("127.0.0.1");
             Dictionary<int, ClsPSAPISetting> play = null;
             clsAVMDInfo avmd = null;
             clsSyncPlayInfo sync = null;
             decoder.PSAPISettingEvent += (s, e) => play = e;
             decoder.AVMDInfoEvent += (s, e) => avmd = e;
             decoder.SyncPlayInfoEvent += (s, e) => sync = e;
+            raised.Clear();
 
             Get(port, "/cgi-bin/PLAY?PB_POS1IP4=127.0.0.1/2&PORT1=80&PB_POS2IP4=127.0.0.1&PLAYCMD=FF&STEP=4"
                 + "&TIME=2024/01/02U03:04:05&MODEL1=HD6&MODEL2=VideoInsight");
@@ -126,28 +122,22 @@ namespace CALRIVEX.Tests.Monitor
             Assert.Equal("0101", sync.targetMon);
             Assert.Equal("start", sync.SYNCPLAY);
             Assert.Equal(new[] { "PSAPI", "AVMD", "SYNC" }, raised);
-        }
 
-        [Fact]
-        public void MalformedRequestsRaiseNoEvent()
-        {
-            int port = Start("127.0.0.1");
-
+            // Malformed requests raise no event.
+            raised.Clear();
             Assert.StartsWith("HTTP/1.0 200 OK", Get(port, "/index.html"));
             Get(port, "/cgi-bin/LIVE?BOGUS1=1");
             Get(port, "/cgi-bin/STATUS?POS1IP4=127.0.0.1");
             Get(port, "/cgi-bin/PLAY");
-
             Assert.Empty(raised);
-        }
 
-        [Fact]
-        public void OtherClientsAreRefusedAndABusyPortIsReported()
-        {
-            int port = Start("127.0.0.2");
+            // Requests come only from the configuration server named in LoadViewSetting.
+
+            decoder.CGIServerIPAddress = "127.0.0.2";
             Assert.StartsWith("HTTP/1.0 403", Get(port, "/cgi-bin/LIVE?SCREEN=4"));
             Assert.Empty(raised);
 
+            // A port in use is reported as an error.
             EventObj error = null;
             decoder.CGIErrorEvent += (s, e) => error = e;
             TcpListener busy = new TcpListener(IPAddress.Loopback, FreePort());

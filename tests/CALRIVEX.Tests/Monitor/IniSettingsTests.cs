@@ -21,7 +21,7 @@ namespace CALRIVEX.Tests.Monitor
         }
 
         [Fact]
-        public void ReadsTheMonitorSectionOnly()
+        public void ReadsTheMonitorSectionOnlyAndDefaultsWithoutAFile()
         {
             string file = Path.Combine(dir, "CALRIVEXmonitor.ini");
             File.WriteAllLines(file, new[]
@@ -38,16 +38,8 @@ namespace CALRIVEX.Tests.Monitor
             Assert.Equal(20000, settings.StreamBasePort);
             Assert.Equal(0, settings.H264ColorRangeMode);
             Assert.Equal(dir, settings.SnapShotFolder);
-        }
 
-        [Fact]
-        public void MissingFileGivesTheDefaultsAgain()
-        {
-            string file = Path.Combine(dir, "CALRIVEXmonitor.ini");
-            File.WriteAllLines(file, new[] { "[Monitor]", "StreamBasePort=20000" });
-            ClsIniSettings settings = new ClsIniSettings { FilePath = file };
-            Assert.True(settings.LoadSettings());
-
+            // A missing file gives the defaults again.
             settings.FilePath = Path.Combine(dir, "none.ini");
             Assert.False(settings.LoadSettings());
             Assert.Equal(10000, settings.StreamBasePort);

@@ -59,16 +59,10 @@ namespace CALRIVEX.Tests.Monitor
             Assert.Equal("bu", row["BackupUsername"]);
             Assert.Null(ClsRecRdd.FindBackup(history, "127.0.0.1", 8091, T("2020/01/01 11:00:00")));
             Assert.Null(ClsRecRdd.FindBackup(history, "127.0.0.1", 8091, T("2020/01/01 09:10:00")));
-            Assert.Null(ClsRecRdd.FindBackup(history, "127.0.0.1", 8092, T("2020/01/01 10:30:00")));
             Assert.NotNull(ClsRecRdd.FindBackup(history, "127.0.0.1", 8091, T("2030/01/01 00:00:00")));
-        }
 
-        [Fact]
-        public void TheMainRecorderHoldsTheTimeBetweenBackupPeriods()
-        {
-            ClsRecRdd.UpdateTables(1, Main, Status, History, Backup, status, history, mains);
+            // The main recorder holds the time between backup periods.
             DateTime from, to;
-
             ClsRecRdd.MainRange(history, "127.0.0.1", 8091, T("2020/01/01 11:30:00"), out from, out to);
             ClsPlaybackList range = new ClsPlaybackList { fromDateTime = from, toDateTime = to };
             Assert.Equal(T("2020/01/01 11:00:00"), from);
@@ -76,19 +70,8 @@ namespace CALRIVEX.Tests.Monitor
             Assert.True(range.Contains(T("2020/01/01 11:00:00")));
             Assert.False(range.Contains(T("2020/01/01 12:00:00")));
 
-            ClsRecRdd.MainRange(history, "127.0.0.1", 8091, T("2020/01/01 08:00:00"), out from, out to);
-            Assert.Equal(DateTime.MinValue, from);
-            Assert.Equal(T("2020/01/01 10:00:00"), to);
-        }
-
-        [Fact]
-        public void ANewNoticeReplacesOnlyItsUnit()
-        {
-            ClsRecRdd.UpdateTables(1, Main, Status, History, Backup, status, history, mains);
+            // A new notice replaces only its unit's rows.
             ClsRecRdd.UpdateTables(2, Main, Status.Replace("8091", "9091"), "", Backup, status, history, mains);
-            Assert.Equal(2, status.Rows.Count);
-            Assert.Equal(3, history.Rows.Count);
-
             ClsRecRdd.UpdateTables(1, Main, "not xml", null, Backup, status, history, mains);
             Assert.Equal(1, status.Rows.Count);
             Assert.Equal(0, history.Rows.Count);

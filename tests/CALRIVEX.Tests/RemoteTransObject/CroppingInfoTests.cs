@@ -12,23 +12,17 @@ namespace CALRIVEX.Tests.RemoteTransObject
             info.SetString("250,0,300,100,1800,1800");
             Assert.Equal("250,0,300,100,1800,1800", info.GetString());
             Assert.Equal("C0,F0", info.GetLayoutString());
+            // A bad field keeps its value.
+            info.SetString("10,x,30");
+            Assert.Equal("10,0,30,100,1800,1800", info.GetString());
 
-            // The layout string snaps outward to whole cells of the new base size.
+            // The layout string snaps outward to whole cells of the new base size; a bad cell
+            // falls back to the first.
             var cell = new ClsCroppingBaseInfo();
             cell.SetLayoutString("C0,F0", 1800, 1800);
             Assert.Equal("200,0,400,100,1800,1800", cell.GetString());
-        }
-
-        [Fact]
-        public void BadFieldsKeepTheirValuesAndBadCellsFallBackToTheFirst()
-        {
-            var info = new ClsCroppingBaseInfo();
-            info.SetString("1,2,3,4,5,6");
-            info.SetString("10,x,30");
-            Assert.Equal("10,2,30,4,5,6", info.GetString());
-
-            info.SetLayoutString("Z", 1800, 900);
-            Assert.Equal("0,0,100,50,1800,900", info.GetString());
+            cell.SetLayoutString("Z", 1800, 900);
+            Assert.Equal("0,0,100,50,1800,900", cell.GetString());
         }
 
         [Fact]

@@ -29,21 +29,11 @@ namespace CALRIVEX.Tests.VIApi
             {
                 LibVIAPILight lib = Connect(server);
                 Assert.Equal(0, lib.Open());
+                Assert.True(lib.IsOpened());
                 test(lib, server);
                 Assert.Equal(0, lib.Close());
+                Assert.False(lib.IsOpened());
             }
-        }
-
-        [Fact]
-        public void OpenIsOpenedClose()
-        {
-            LibVIAPILight opened = null;
-            WithOpenLib((lib, server) =>
-            {
-                Assert.True(lib.IsOpened());
-                opened = lib;
-            });
-            Assert.False(opened.IsOpened());
         }
 
         [Theory]

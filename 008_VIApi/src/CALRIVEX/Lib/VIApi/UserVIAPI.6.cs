@@ -66,16 +66,10 @@ namespace CALRIVEX.Lib.VIApi
         public event EventHandler<ErrorArgs> evError { add { cu += value; } remove { cu -= value; } }
         public event EventHandler<MouseArgs> evMouseDown { add { cv += value; } remove { cv -= value; } }
         public event EventHandler<MouseArgs> evMouseUp { add { cw += value; } remove { cw -= value; } }
-        public event EventHandler<MouseArgs> evClick { add { cz += value; } remove { cz -= value; } }
         public event EventHandler<MouseArgs> evMouseDblclick { add { da += value; } remove { da -= value; } }
         public event EventHandler<MouseArgs> evMouseWheel { add { db += value; } remove { db -= value; } }
-        public event EventHandler<MouseArgs> evMouseMove { add { dc += value; } remove { dc -= value; } }
-        public event EventHandler<PlayStatusArgs> evPlayStatus { add { dd += value; } remove { dd -= value; } }
         public event EventHandler<PSAPIPlayStatusArgs> evPSAPIPlayStatus { add { de += value; } remove { de -= value; } }
         public event EventHandler<RecordStatus> evRecordStatus { add { df += value; } remove { df -= value; } }
-        public event EventHandler<DownloadStatus> evDownloadStatus { add { dg += value; } remove { dg -= value; } }
-        public event EventHandler<AlarmType> evAlarm { add { dh += value; } remove { dh -= value; } }
-        public event EventHandler<SearchStatus> evSearchStatus { add { di += value; } remove { di -= value; } }
         #endregion
 
         #region フィールド
