@@ -315,8 +315,12 @@ namespace CALRIVEX.Lib.Cu950
             IsDvrPlayStatus = false;
         }
 
+        /// <summary>
+        /// A new status replaces the operation guide.
+        /// </summary>
         public void UpdateMpuStatus(Cu950MpuStatus mpusts)
         {
+            _guide = null;
             _monitorID = mpusts.MonitorID;
             _cameraID = mpusts.CameraID;
             _dvrID = mpusts.DvrID;
@@ -379,9 +383,9 @@ namespace CALRIVEX.Lib.Cu950
                 text += IsDvrPlayStatus ? " PLAY" : " PAUSE";
             if (_monitorLocked)
                 text += " LOCK";
-            if (_alarmID > 0)
-                text += " A" + _alarmID + ":" + AlarmText();
-            return text;
+            // The alarm stays whole at the end; the other states give way when the line is full.
+            string alarm = _alarmID > 0 ? " A" + _alarmID + ":" + AlarmText() : string.Empty;
+            return text.Substring(0, Math.Min(text.Length, LINE_LENGTH - alarm.Length)) + alarm;
         }
 
         private string AlarmText()

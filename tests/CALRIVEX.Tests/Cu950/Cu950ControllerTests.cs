@@ -115,12 +115,16 @@ namespace CALRIVEX.Tests.Cu950
         public void MpuStatusChangesBothLcdLines()
         {
             ConnectOnMainScreen();
+            // The guide of the last key gives way to the status that follows.
+            Key('1'); Key('2'); Key('D');
+            _keypad.WaitLine('a', l => l.StartsWith("PresetCall 12"));
 
             Cu950MpuStatus status = new Cu950MpuStatus { MonitorID = 2, CameraID = 15, DvrID = 0, TourType = 1, TourPause = true, MonitorLocked = true, AlarmID = 3, AlarmStatus = EAlarmStatus.AlarmActive };
             _controller.RecvMpuStatus(status);
 
             _keypad.WaitLine('a', l => l.StartsWith("CAM15 "));
-            _keypad.WaitLine('b', l => l.TrimEnd() == "MON2 SEQ1 PAUSE LOCK");
+            // The line is full: the alarm stays whole, the other states give way.
+            _keypad.WaitLine('b', l => l == "MON2 SEQ1 PAU A3:ACT");
             Assert.True(_controller.IsSelectCamera);
             Assert.Equal(15, _controller.CurrentSelID);
             Assert.Equal(1, _controller.CurTourType);
