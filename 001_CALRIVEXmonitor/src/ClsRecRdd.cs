@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Xml.Linq;
+using CALRIVEX.Lib.XML;
 
 namespace CALRIVEX.monitor
 {
@@ -112,6 +113,28 @@ namespace CALRIVEX.monitor
                     to = start;
                 }
             }
+        }
+
+        /// <summary>
+        /// The video-server camera ID of a channel, which the camera-ID table holds under the main
+        /// recorder: a main or backup address is first taken to the main address of the history
+        /// period that contains the time. The channel itself when the table has none.
+        /// </summary>
+        public static int GetVISVRCamID(DataTable historyTable, DataTable camIDTable, string ipAddress, int port, int channel, DateTime time)
+        {
+            string address = ipAddress;
+            string portText = port.ToString(CultureInfo.InvariantCulture);
+            foreach (DataRow row in historyTable.Rows)
+            {
+                if (((row["MainIPA"] as string == ipAddress && row["MainPort"] as string == portText) || (row["BackupIPA"] as string == ipAddress && row["BackupPort"] as string == portText))
+                    && (DateTime)row["StartTime"] <= time && time <= (DateTime)row["EndTime"])
+                {
+                    address = row["MainIPA"] as string;
+                    break;
+                }
+            }
+            int id;
+            return int.TryParse(XMLServerInfo.getVISVRCameraID((short)channel, address, camIDTable), out id) ? id : channel;
         }
 
         /// <summary>Reads "yyyy/MM/dd HH:mm:ss"; a 'U' may stand between date and time (UTC mark).</summary>

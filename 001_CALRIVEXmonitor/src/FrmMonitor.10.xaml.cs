@@ -223,10 +223,10 @@ namespace CALRIVEX.monitor
             OutputLog.OutputLog("[CALL]StartFaceTrack mode[" + mode + "] ret[" + ret + "]", LogLevel.INFO);
         }
 
-        /// <summary>Tracking ended: the tracked faces are listed for the operator.</summary>
+        /// <summary>Tracking ended; the face tile has already listed the tracked faces for the operator.</summary>
         private void View_FaceTrackingEndEvent(object sender, EventArgs e)
         {
-            UserViewCtrls[0].FaceThumbnailListShow();
+            OutputLog.OutputLog("[EVENT]View_FaceTrackingEndEvent", LogLevel.INFO);
         }
 
         /// <summary>

@@ -122,17 +122,10 @@ namespace CALRIVEX.monitor
             }
         }
 
-        /// <summary>
-        /// The VI server camera ID of a channel (VISVRCamID), looked up at the recorder that holds
-        /// the recording at the time (the backup for a replaced main recorder); the channel itself
-        /// when the table has none.
-        /// </summary>
+        /// <summary>The VI server camera ID of a channel (VISVRCamID) of a main or backup recorder at the time.</summary>
         private int RecRdd_GetVISVRCamID(string ipAddress, int port, int channel, DateTime utcTime)
         {
-            DataRow backup = _MainRecorderList.ContainsKey(ipAddress + ":" + port) ? ClsRecRdd.FindBackup(_RecRddHistoryTable, ipAddress, port, utcTime) : null;
-            string address = backup != null ? backup["BackupIPA"] as string : ipAddress;
-            int id;
-            return int.TryParse(XMLServerInfo.getVISVRCameraID((short)channel, address, VISVRCamID), out id) ? id : channel;
+            return ClsRecRdd.GetVISVRCamID(_RecRddHistoryTable, VISVRCamID, ipAddress, port, channel, utcTime);
         }
         #endregion
 
@@ -149,7 +142,11 @@ namespace CALRIVEX.monitor
             return ASR500MultiLiveCtrls.ContainsKey(ASR500Key(uv)) && uv.ASR500MonitorInfo.WindowHandle == uv.GetUserControlHandle();
         }
 
-        /// <summary>Live view of an ASR500 tile: the camera's stream is opened once and the tile joins it.</summary>
+        /// <summary>
+        /// Live view of an ASR500 tile: the camera's stream is opened once and the tile joins it,
+        /// showing the stream's picture in its own control; a failed open or start leaves the
+        /// tile's play status at -1, which PlayLive reports.
+        /// </summary>
         private void ASR500_PlayLive(object sender, EventArgs e)
         {
             UserView uv = (UserView)sender;
@@ -164,6 +161,10 @@ namespace CALRIVEX.monitor
                 live.Password = uv.Password;
                 live.HttpTimeout = uv.HttpTimeout;
                 live.FastLiveMode = uv.FastLiveMode;
+                live.ErrorEnable = 1;
+                live.PSAPIPlayStatusEnable = 1;
+                live.evError += new EventHandler<ErrorArgs>(ASR500_OnError);
+                live.evPSAPIPlayStatus += new EventHandler<PSAPIPlayStatusArgs>(ASR500_OnPlayStatus);
                 int ret = live.Open();
                 uint camIdx = (uint)Math.Max(uv.DispCH - 1, 0);
                 string xmlCameraID = XMLServerInfo.getASR500CameraID((short)uv.DispCH, uv.IPAddr, ASR500CamID);
@@ -183,6 +184,7 @@ namespace CALRIVEX.monitor
                 ASR500MultiLiveCtrls[key] = live;
             }
             uv.ASR500MonitorInfo.WindowHandle = uv.GetUserControlHandle();
+            System.Windows.Forms.Control.FromHandle(uv.ASR500MonitorInfo.WindowHandle).BackgroundImage = live.SnapShot();
             ASR500_MonitorInfoUpdate(sender, e);
         }
 
@@ -196,6 +198,7 @@ namespace CALRIVEX.monitor
             {
                 return;
             }
+            System.Windows.Forms.Control.FromHandle(uv.ASR500MonitorInfo.WindowHandle).BackgroundImage = null;
             uv.ASR500MonitorInfo.WindowHandle = IntPtr.Zero;
             uv.ASR500PlayStatus = -1;
             foreach (UserView other in UserViewCtrls)
@@ -209,6 +212,28 @@ namespace CALRIVEX.monitor
             live.Close();
             live.Dispose();
             ASR500MultiLiveCtrls.Remove(key);
+        }
+
+        /// <summary>The stream's errors and play status go to each tile of the stream.</summary>
+        private void ASR500_OnError(object sender, ErrorArgs e)
+        {
+            foreach (UserView uv in ASR500Tiles(sender))
+            {
+                uv.ASR500_OnErrorDirectCall(sender, e);
+            }
+        }
+
+        private void ASR500_OnPlayStatus(object sender, PSAPIPlayStatusArgs e)
+        {
+            foreach (UserView uv in ASR500Tiles(sender))
+            {
+                uv.ASR500_OnPlayStatusDirectCall(sender, e);
+            }
+        }
+
+        private List<UserView> ASR500Tiles(object live)
+        {
+            return UserViewCtrls.FindAll(uv => uv.DeviceType == DeviceType_ASR500 && ASR500IsRegistered(uv) && ASR500MultiLiveCtrls[ASR500Key(uv)] == live);
         }
 
         /// <summary>Copies the stream's frame time, picture size and position and play status to the tile.</summary>

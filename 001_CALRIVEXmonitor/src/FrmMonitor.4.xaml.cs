@@ -573,6 +573,11 @@ namespace CALRIVEX.monitor
         private void CgiDecoeder_SyncPlayInfoEvent(object sender, clsSyncPlayInfo SyncPlayInfo)
         {
             OutputLog.OutputLog("[EVENT]CgiDecoeder_SyncPlayInfoEvent", LogLevel.DEBUG);
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(() => CgiDecoeder_SyncPlayInfoEvent(sender, SyncPlayInfo)));
+                return;
+            }
             EventObj eObj = new EventObj();
 
             //対象モニタ指定なし

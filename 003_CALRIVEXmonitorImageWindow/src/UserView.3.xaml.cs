@@ -337,11 +337,11 @@ namespace CALRIVEX.monitor.ImageWindow
                     }
 
                     // When the evPlayLive handler is set, it replaces StartLive entirely and the result is
-                    // reported as 0.
+                    // the play status it leaves (-1 when the stream did not open or start).
                     if (evPlayLive != null)
                     {
                         evPlayLive(this, new EventArgs());
-                        ret = 0;
+                        ret = ASR500PlayStatus;
                     }
                     else
                     {

@@ -34,6 +34,7 @@ namespace CALRIVEX.Lib.ipropsapi
         {
             UID = -1;
             BackColor = Color.Black;
+            DigitalZoom = 10;
         }
 
         public new event EventHandler<OnMouseArgs> MouseUp;
@@ -91,6 +92,7 @@ namespace CALRIVEX.Lib.ipropsapi
         public int H264ColorRangeMode { get; set; }
         public int ResourceReductionMode { get; set; }
         public int DispMode { get; set; }
+        /// <summary>Ten times the zoom factor: 10 is x1, as a fresh control starts.</summary>
         public int DigitalZoom { get; set; }
         public int DigitalZoomMode { get; set; }
         public int PictureFitMode { get; set; }

@@ -78,5 +78,18 @@ namespace CALRIVEX.Tests.Monitor
             Assert.False(mains.ContainsKey("127.0.0.1:8091"));
             Assert.Equal(2, mains["127.0.0.1:9091"]);
         }
+
+        [Fact]
+        public void VideoServerCameraIDIsThatOfTheMainRecorderOfThePeriod()
+        {
+            ClsRecRdd.UpdateTables(1, Main, Status, History, Backup, status, history, mains);
+            DataTable camIDs = new DataTable();
+            foreach (string c in new[] { "IPA", "Chnl", "VISVRCamID" }) camIDs.Columns.Add(c, typeof(string));
+            camIDs.Rows.Add("127.0.0.1", "3", "1042");
+
+            // A tile on the backup recorder, and one on the main recorder, while the backup records.
+            Assert.Equal(1042, ClsRecRdd.GetVISVRCamID(history, camIDs, "127.0.0.2", 8092, 3, T("2020/01/01 10:30:00")));
+            Assert.Equal(1042, ClsRecRdd.GetVISVRCamID(history, camIDs, "127.0.0.1", 8091, 3, T("2020/01/01 10:30:00")));
+        }
     }
 }
