@@ -79,7 +79,7 @@ namespace CALRIVEX.monitor.ImageWindow
 
                 this.UsrViewTitle.setPlayState(state, step);
                 // Paused in face mode, the face tile (tile 1) looks for faces in its picture.
-                if (state == 3 && this._isFace && this.viewNum == 0 && this.DeviceType != DeviceType_ASR500 && this.DeviceType != DeviceType_VISVR) this.FaceDetect();
+                if (state == 3 && this._isFace && this.viewNum == 0) this.FaceDetect();
             }
             else
             {
@@ -93,7 +93,7 @@ namespace CALRIVEX.monitor.ImageWindow
                         return;
                     }
                     this.UsrViewTitle.setPlayState(state, step);
-                    if (state == 3 && this._isFace && this.viewNum == 0 && this.DeviceType != DeviceType_ASR500 && this.DeviceType != DeviceType_VISVR) this.FaceDetect();
+                    if (state == 3 && this._isFace && this.viewNum == 0) this.FaceDetect();
                 }));
             }
         }
