@@ -37,7 +37,7 @@ namespace VIServer
                 {
                     foreach (int cam in cams)
                     {
-                        byte[] jpeg = BlankFrame(cam);
+                        byte[] jpeg = Frame(cam, DateTime.UtcNow.AddMinutes(int.Parse(((string)data.Attribute("timeZone")).Split(';')[1])));
                         MemoryStream ms = new MemoryStream();
                         BinaryWriter w = new BinaryWriter(ms);
                         w.Write((byte)'V'); w.Write((byte)'A'); w.Write(18 + jpeg.Length); w.Write(cam);
@@ -63,12 +63,12 @@ namespace VIServer
             {
                 if (recordings.Any(x => x.Camera == cam && x.Start <= t && t < x.End)) seconds.Add(t);
             }
-            byte[] jpeg = BlankFrame(cam);
             MemoryStream ms = new MemoryStream();
             BinaryWriter w = new BinaryWriter(ms);
             w.Write(seconds.Count); w.Write(frameSizes[cam].Width); w.Write(frameSizes[cam].Height);
             foreach (DateTime t in seconds)
             {
+                byte[] jpeg = Frame(cam, t);
                 w.Write(jpeg.Length); w.Write(jpeg);
             }
             Send(s, ms.ToArray());
@@ -154,7 +154,7 @@ namespace VIServer
                             FrameWidth = frameSizes[cam].Width, FrameHeight = frameSizes[cam].Height, IsKey = true, CameraID = cam,
                             FrameTime = pos.Value, StreamingMode = (byte)VITypes.StreamingMode.JPEG
                         };
-                        Send(ps.Data, PlayerPacket(PacketInfoType.KeyAndDeltaInfo, StructBytes(vh), BlankFrame(cam)));
+                        Send(ps.Data, PlayerPacket(PacketInfoType.KeyAndDeltaInfo, StructBytes(vh), Frame(cam, pos.Value)));
                     }
                 }
             }

@@ -1,8 +1,9 @@
 // Stand-in for the video server that VISvr (part 008) talks to: a loopback TCP server on one port
 // speaking the layout of the Videoinsight.LIB stand-in. It answers login, camera metadata and
 // server information from its data file, keeps presets in memory, records PTZ and playback
-// commands, serves recording spans, the 192-byte day-minute map, live and playback frames of a
-// blank image, clips for download, and the SOAP/dbInfo requests in XML.
+// commands, serves recording spans, the 192-byte day-minute map, live and playback frames (and
+// clips for download) showing the camera's name and ID and the frame time on a colour of the
+// camera's own, and the SOAP/dbInfo requests in XML.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,7 +34,9 @@ namespace VIServer
 
         private readonly XElement data;
         private readonly List<Span> recordings, motions;
-        private readonly Dictionary<int, byte[]> blankFrames = new Dictionary<int, byte[]>();
+        private static readonly object drawing = new object();
+        private static readonly Color[] cameraColors = { Color.FromArgb(0, 90, 160), Color.FromArgb(150, 40, 0), Color.FromArgb(0, 120, 50), Color.FromArgb(110, 0, 120) };
+        private readonly Dictionary<int, string> cameraNames = new Dictionary<int, string>();
         private readonly Dictionary<int, Size> frameSizes = new Dictionary<int, Size>();
         private readonly Dictionary<int, SortedDictionary<int, string>> presets = new Dictionary<int, SortedDictionary<int, string>>();
         private readonly List<string> ptzCommands = new List<string>();
@@ -60,6 +63,7 @@ namespace VIServer
             motions = ReadSpans("Motion");
             foreach (XElement cam in data.Element("ArrayOfCameraInformation").Elements("CameraInformation"))
             {
+                cameraNames[(int)cam.Element("ID")] = (string)cam.Element("Name");
                 frameSizes[(int)cam.Element("ID")] = new Size((int?)cam.Element("FrameWidth") ?? 160, (int?)cam.Element("FrameHeight") ?? 120);
             }
             listener = Listen(port);
@@ -279,24 +283,26 @@ namespace VIServer
             return map;
         }
 
-        private byte[] BlankFrame(int cam)
+        /// <summary>The JPEG frame of the camera at time (server-local): its name, ID and the time in white on the camera's colour.</summary>
+        public byte[] Frame(int cam, DateTime time)
         {
-            lock (blankFrames)
+            Size size;
+            if (!frameSizes.TryGetValue(cam, out size)) size = new Size(160, 120);
+            string name;
+            cameraNames.TryGetValue(cam, out name);
+            using (Bitmap bmp = new Bitmap(size.Width, size.Height))
+            using (Font font = new Font(FontFamily.GenericSansSerif, Math.Max(size.Height / 12, 8), GraphicsUnit.Pixel))
+            using (MemoryStream ms = new MemoryStream())
             {
-                byte[] jpeg;
-                if (!blankFrames.TryGetValue(cam, out jpeg))
+                // libgdiplus's text drawing (pango) breaks when threads draw at once: the streams of every server draw in turn
+                lock (drawing)
+                using (Graphics g = Graphics.FromImage(bmp))
                 {
-                    Size size;
-                    if (!frameSizes.TryGetValue(cam, out size)) size = new Size(160, 120);
-                    using (Bitmap bmp = new Bitmap(size.Width, size.Height))
-                    using (MemoryStream ms = new MemoryStream())
-                    {
-                        using (Graphics g = Graphics.FromImage(bmp)) g.Clear(Color.Black);
-                        bmp.Save(ms, ImageFormat.Jpeg);
-                        jpeg = blankFrames[cam] = ms.ToArray();
-                    }
+                    g.Clear(cameraColors[cam % cameraColors.Length]);
+                    g.DrawString(name + " (" + cam + ")\n" + time.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture), font, Brushes.White, 8, size.Height / 4);
                 }
-                return jpeg;
+                bmp.Save(ms, ImageFormat.Jpeg);
+                return ms.ToArray();
             }
         }
 

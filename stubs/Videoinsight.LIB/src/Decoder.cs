@@ -1,5 +1,5 @@
 // Stand-in for the video-server SDK's decoder (Videoinsight.LIB): frames are still images
-// (JPEG); a decoder turns one into 24-bit pixels, rows padded to 4 bytes, in a buffer it owns.
+// (JPEG); a decoder turns one into 24-bit pixels (bytes B, G, R, as Format24bppRgb), rows padded to 4 bytes, in a buffer it owns.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

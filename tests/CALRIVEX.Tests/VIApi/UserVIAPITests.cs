@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using CALRIVEX.Lib.VIApi;
@@ -40,8 +41,10 @@ namespace CALRIVEX.Tests.VIApi
                 Assert.Equal(0, view.StartLive(1));
                 Assert.True(VIApiTestHelpers.WaitUntil(view.IsExistSnapShotImage));
                 using (Image img = view.SnapShot())
+                using (Bitmap drawn = new Bitmap(new MemoryStream(server.Frame(1, DateTime.Now))))
                 {
                     Assert.Equal(new Size(160, 120), img.Size);
+                    Assert.Equal(drawn.GetPixel(5, 5), ((Bitmap)img).GetPixel(5, 5)); // camera 1's colour as the server drew it
                 }
                 Assert.Equal(160, view.ResolutionWidth);
                 Assert.Equal((int)PSAPIPlayStatusArgs.StatusValue.Live, view.PSAPIPlayStatus);

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -588,8 +589,15 @@ namespace CALRIVEX.Lib.VIApi
                 return;
             }
             IntPtr hBmp;
-            using (Bitmap bmp = new Bitmap(width, height, VIDecodingSession.GetStride(width, PixelFormat.Format24bppRgb), PixelFormat.Format24bppRgb, frame))
+            // Mono's System.Drawing reads a buffer handed to Bitmap(.., scan0) as 32-bit pixels (colours rotated, nothing
+            // drawn), so the rows are copied into the bitmap's own pixels, whose rows are padded to 4 bytes as well
+            using (Bitmap bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb))
             {
+                BitmapData data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                byte[] pixels = new byte[VIDecodingSession.GetStride(width, PixelFormat.Format24bppRgb) * height];
+                Marshal.Copy(frame, pixels, 0, pixels.Length);
+                Marshal.Copy(pixels, 0, data.Scan0, pixels.Length);
+                bmp.UnlockBits(data);
                 hBmp = bmp.GetHbitmap();
             }
 
