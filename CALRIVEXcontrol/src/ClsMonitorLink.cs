@@ -113,7 +113,7 @@ namespace CALRIVEX.control
             info.getIPROAudio(ref audioRecep, ref audioTrans);
             load.AudioRecep = audioRecep;
             load.AudioTrans = audioTrans;
-            load.PrivacyMask = info.getPrivacyMask ?? load.PrivacyMask;
+            load.PrivacyMask = info.getPrivacyMask;
             load.IproForDragzoom = info.getIProForDragzoom;
             load.FisheyeSupportModelList = info.getFisheyeSupportModel;
             load.ImageInfoList = info.getImageInfoList;
@@ -121,7 +121,7 @@ namespace CALRIVEX.control
             load.VISVRCamID = visvrCamID;
             load.CroppingInfos = croppingInfos;
             load.CroppingCommonInfo = croppingCommonInfo;
-            // The operation log's five fields are not the monitor's to know: only its folder is given.
+            // The control program gives its operation log no fields (Init), so only the folder is passed on.
             load.OperationLogParam = string.Empty;
             load.OpeLogFolderPath = opeLogFolderPath;
             load.IsFace = info.IsFaceMatchingControl;
