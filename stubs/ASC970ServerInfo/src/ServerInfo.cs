@@ -1,7 +1,9 @@
 // Stand-in for the configuration server client (ServerInfo); the server's protocol is not in the tree.
 // It answers from a data folder instead of the network: the folder named by the environment variable
 // ASC970_SERVER_DATA, else the ASC970ServerData folder beside the program. A missing folder is a server
-// that does not answer. The address and port are kept but no connection is made.
+// that does not answer. The address and port are kept but no connection is made. The login
+// (getServerInfomation) answers only for a controller and operator of serverinfo.xml (Client CtrlID,
+// Operator OperatorID) and refuses any other.
 // Layout: serverinfo.xml, unitinfo.xml and operatorinfo.xml at the top; one folder per unit ("01", ...)
 // with that unit's lists under the names of XMLServerInfo's cache, its status files and map\map<NNN>.*.
 // The credential and operator-info encryption calls leave the values as they are.
@@ -40,10 +42,19 @@ namespace CALRIVEX.Lib.ASC970ServerInfo
             m_PortNo = portNo;
         }
 
-        /// <summary>Controller, unit, operator and client information.</summary>
+        /// <summary>Controller, unit, operator and client information, with only the Client and Operator asked for.</summary>
         public ResultData getServerInfomation(int ctrlID, int userID, short unitID)
         {
-            return ReadFile(DataFolder, "serverinfo.xml");
+            ResultData result = ReadFile(DataFolder, "serverinfo.xml");
+            if (result.ErrorCode != ERROR_CODE970.ERR970_OK)
+                return result;
+            XElement root = XElement.Parse(result.XmlData);
+            root.Elements("Client").Where(c => (int?)c.Attribute("CtrlID") != ctrlID).Remove();
+            root.Elements("Operator").Where(o => (int?)o.Attribute("OperatorID") != userID).Remove();
+            if (!root.Elements("Client").Any() || !root.Elements("Operator").Any())
+                return new ResultData();
+            result.XmlData = root.ToString();
+            return result;
         }
 
         /// <summary>

@@ -120,10 +120,10 @@ namespace CALRIVEX.Tests.XML
             {
                 XMLServerInfo info = login.Info;
                 Assert.Equal(new[] { "1", "2" }, Ids(info, XMLServerInfo.TABLE_TYPE.StructureInfo_Unit, 1, "Unit", "UnitID"));
-                Assert.Equal(new[] { "1", "2" }, Ids(info, XMLServerInfo.TABLE_TYPE.StructureInfo_Camera, 1, "Camera", "LogicalID"));
+                Assert.Equal(new[] { "1", "2", "4", "5" }, Ids(info, XMLServerInfo.TABLE_TYPE.StructureInfo_Camera, 1, "Camera", "LogicalID"));
                 Assert.Equal(new[] { "3" }, Ids(info, XMLServerInfo.TABLE_TYPE.StructureInfo_Camera, 2, "Camera", "LogicalID"));
                 Assert.Equal(new[] { "2" }, Ids(info, XMLServerInfo.TABLE_TYPE.StructureInfo_Recorder, 2, "Recorder", "LogicalID"));
-                Assert.Equal(new[] { "1" }, Ids(info, XMLServerInfo.TABLE_TYPE.StructureInfo_BackupRecorder, 1, "BackupRecorder", "BackupID"));
+                Assert.Equal(new[] { "1", "2" }, Ids(info, XMLServerInfo.TABLE_TYPE.StructureInfo_BackupRecorder, 1, "BackupRecorder", "BackupID"));
                 Assert.Equal(-1, info.getStructureList((int)XMLServerInfo.TABLE_TYPE.StructureInfo_Unit, 0, 2).ErrorCode);
             }
             finally
@@ -169,6 +169,15 @@ namespace CALRIVEX.Tests.XML
         {
             LoginFixture.Restore(@"SOFTWARE\Lorvolin\ASM970\FaceMatching", "ASE903", null);
             Assert.False(new XMLServerInfo().IsVisibilityEnhancementLicense);
+        }
+
+        [Fact]
+        public void LoginOfAnotherOperatorOrControllerIsRefused()
+        {
+            Assert.Equal(-5, LoginFixture.Login(99).isLatest());
+            XMLServerInfo info = LoginFixture.Login(1);
+            info.ControllerID = 42;
+            Assert.Equal(-5, info.isLatest());
         }
 
         [Fact]
