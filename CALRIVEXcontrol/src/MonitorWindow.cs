@@ -72,7 +72,6 @@ namespace CALRIVEX.control
             m_leftPanel.CCNumber = info.CCNumber;
             m_leftPanel.AreaChgRight = info.AreaChange;
             m_leftPanel.GetAreaNumberCall = () => m_area;
-            m_leftPanel.SetupOneShotImageObj();
             m_infoPanel.GlobalCamNumbering = info.GlobalCamNumbering;
             m_cameraPanel.InfoPanel = m_infoPanel;
             m_cameraPanel.setInfo(info);
@@ -124,6 +123,7 @@ namespace CALRIVEX.control
             m_leftPanel.selectAreaItem(m_area);
             m_leftPanel.ScreenBuild_MonitorTreePanel(m_area, 0);
             m_leftPanel.ScreenBuild_CameraTreePanel(0);
+            m_leftPanel.SetupOneShotImageObj();
             m_leftPanel.SetRecorderHistory(history);
             m_leftPanel.SetASR500CamID(ClsServerTables.CameraIDs(m_info, false));
             m_leftPanel.SetVISVRCamID(m_visvrCamIDs);
