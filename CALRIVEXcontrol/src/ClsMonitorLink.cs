@@ -30,6 +30,8 @@ namespace CALRIVEX.control
         private readonly Dictionary<int, ClsClient> m_windows = new Dictionary<int, ClsClient>();
         /// <summary>The messages a started window gets first: LoadViewSetting, then the tables.</summary>
         private readonly Func<int, List<EventObj>> m_settings;
+        /// <summary>Held while the windows are sent their settings or tables: one start notice at a time, no table serialized twice at once.</summary>
+        private readonly object m_sending = new object();
 
         public ClsMonitorLink(Func<int, List<EventObj>> settings)
         {
@@ -63,17 +65,46 @@ namespace CALRIVEX.control
 
         private void SendSettings(int window)
         {
-            ClsClient client = new ClsClient();
-            client.ServerChannelName = MonitorChannelPrefix + window;
-            client.make_client_channel();
-            lock (m_windows)
+            lock (m_sending)
             {
-                m_windows[window] = client;
+                ClsClient client = new ClsClient();
+                client.ServerChannelName = MonitorChannelPrefix + window;
+                client.make_client_channel();
+                lock (m_windows)
+                {
+                    m_windows[window] = client;
+                }
+                foreach (EventObj message in m_settings(window))
+                {
+                    Send(window, message);
+                }
             }
-            foreach (EventObj message in m_settings(window))
+        }
+
+        /// <summary>
+        /// After a change of the server's lists: every started window gets each unit's
+        /// redundant-recorder lists and the two camera-ID tables (sent from another thread, after
+        /// any settings being sent).
+        /// </summary>
+        public void SendTables(XMLServerInfo info, DataTable asr500CamID, DataTable visvrCamID)
+        {
+            List<EventObj> messages = RecRddNotices(info);
+            messages.Add(new EventObj { FunctionNo = clsCommon.PROTOCOL.FunctionNo.ASR500CamIDNotify, ASR500CamID = asr500CamID });
+            messages.Add(new EventObj { FunctionNo = clsCommon.PROTOCOL.FunctionNo.VISVRCamIDNotify, VISVRCamID = visvrCamID });
+            ThreadPool.QueueUserWorkItem(state =>
             {
-                Send(window, message);
-            }
+                lock (m_sending)
+                {
+                    foreach (int window in Windows)
+                    {
+                        foreach (EventObj message in messages)
+                        {
+                            message.MonitorWindowNumber = window;
+                            Send(window, message);
+                        }
+                    }
+                }
+            });
         }
 
         /// <summary>Sends a request to window n; false when it is not started or cannot be reached.</summary>
@@ -134,6 +165,14 @@ namespace CALRIVEX.control
             MonitorState state = info.getMonitorState;
             load.MonDivNotice = new clsMonitorDivNotification { MonitorDivID = state.ViewDiv[window - 1], MonitorDispPattern = state.DispPatern[window - 1] };
             List<EventObj> messages = new List<EventObj> { load };
+            messages.AddRange(RecRddNotices(info));
+            return messages;
+        }
+
+        /// <summary>The redundant-recorder lists of each unit (RecRddNotify).</summary>
+        private static List<EventObj> RecRddNotices(XMLServerInfo info)
+        {
+            List<EventObj> messages = new List<EventObj>();
             foreach (short unit in info.UnitIdList)
             {
                 messages.Add(new EventObj

@@ -100,8 +100,15 @@ namespace CALRIVEX.control
             m_cameraPanel.BackFocusEvent += (sender, e) => LogCommand("back focus");
             m_cameraPanel.CameraImageSetupEvent += (sender, e) => LogCommand("camera image setup");
             m_cameraPanel.FogCompEvent += (sender, e) => LogCommand("fog compensation");
-            // A change of the server's lists is downloaded again and the trees rebuilt.
-            info.onDBupdate += (sender, e) => Dispatcher.BeginInvoke(new Action(() => { if (m_info.isLatest() == 0) Build(); }));
+            // A change of the server's lists is downloaded again, the trees rebuilt and the windows given the new tables.
+            info.onDBupdate += (sender, e) => Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (m_info.isLatest() == 0)
+                {
+                    Build();
+                    m_link.SendTables(m_info, ClsServerTables.CameraIDs(m_info, false), m_visvrCamIDs);
+                }
+            }));
             info.DBCheckerLocal = true;
             info.DBChecker = true;
 
