@@ -3809,7 +3809,7 @@ namespace CALRIVEX.control.GUI.CPanel
         /// <param name="curUserName">録画時に利用するユーザ名(録画バックアップを考慮)</param>
         /// <param name="curPass">録画時に利用するパスワード(録画バックアップを考慮)</param>
         /// <returns>true:カメラID取得成功</returns>
-        private bool RecRdd_GetVISVRInfo(
+        public bool RecRdd_GetVISVRInfo(
             string strIPA, int iPort, int channel, ref uint viCameraID, ref string curRecIPA, ref int curRecPort, ref string curUserName, ref string curPass )
         {
             bool ret = false;

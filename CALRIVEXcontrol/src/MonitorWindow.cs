@@ -91,6 +91,7 @@ namespace CALRIVEX.control
             m_leftPanel.onDVRMultiScreenSelect += (sender, e) => LogCommand("recorder multi-screen");
             m_leftPanel.onUnitTitleClicked += (sender, e) => LogCommand("unit title");
             m_leftPanel.MapChange += (sender, e) => LogCommand("map " + e.Message);
+            m_leftPanel.onCameraSelectFromSimpleOperationWindow += (sender, cameraLID) => LogCommand("camera " + cameraLID + " on the selected monitor");
             m_cameraPanel.onPositionEvent += cameraPanel_onPositionEvent;
             m_cameraPanel.onCameraCtlElemEvent += cameraPanel_onCameraCtlElemEvent;
             m_cameraPanel.onCamPresetEvent += cameraPanel_onCamPresetEvent;
@@ -168,14 +169,14 @@ namespace CALRIVEX.control
             m_leftPanel.ScreenBuild_MonitorTreePanel(area, 0);
         }
 
-        /// <summary>The monitor window and its tile (from 1) that show the monitor of this logical ID.</summary>
+        /// <summary>The monitor window and its tile (from 1; the tree's channel key is the tile - 1) that show the monitor of this logical ID.</summary>
         private bool FindTile(string logicalID, out int window, out int ch)
         {
             for (window = 1; window <= m_info.portNoOnXML.Length; window++)
             {
                 for (ch = 1; ch <= 16; ch++)
                 {
-                    if (m_leftPanel.HomeMonitorId(ch, window).ToString("D4") == logicalID)
+                    if (m_leftPanel.HomeMonitorId(ch - 1, window).ToString("D4") == logicalID)
                     {
                         return true;
                     }
@@ -188,7 +189,7 @@ namespace CALRIVEX.control
         /// <summary>A monitor chosen in the tree or the monitor-wall window: selected there and on its monitor window.</summary>
         private void SelectMonitor(string logicalID)
         {
-            m_leftPanel.setMonItemBorderVisibility(logicalID, true, m_area.ToString());
+            m_leftPanel.setMonItemBorderVisibility(logicalID, false, m_area.ToString());
             int window, ch;
             if (FindTile(logicalID, out window, out ch))
             {
@@ -212,10 +213,10 @@ namespace CALRIVEX.control
             switch (e.FunctionNo)
             {
                 case clsCommon.PROTOCOL.FunctionNo.MonSelectNotice:
-                    short lid = m_leftPanel.HomeMonitorId(e.MonSelectNotice.MonitorCh, e.MonitorWindowNumber);
+                    short lid = m_leftPanel.HomeMonitorId(e.MonSelectNotice.MonitorCh - 1, e.MonitorWindowNumber);
                     if (lid >= 0)
                     {
-                        m_leftPanel.setMonItemBorderVisibility(lid.ToString("D4"), true, m_area.ToString());
+                        m_leftPanel.setMonItemBorderVisibility(lid.ToString("D4"), false, m_area.ToString());
                     }
                     SendSelection(e);
                     break;
@@ -282,7 +283,7 @@ namespace CALRIVEX.control
             }
             m_infoPanel.setCameraNumber(unit, item.CameraLID);
             m_cameraPanel.SetPresetComboBox(unit, item.CameraLID, false);
-            m_leftPanel.setCamItemVisibility(item.CameraLID, -1, unit, true);
+            m_leftPanel.setCamItemVisibility(item.CameraLID, -1, unit, false);
             m_leftPanel.setCameraSelected();
             // The pad steers the fisheye crop of the selected tile when the camera is a fisheye model.
             m_infoPanel.AvailableFisheyeCropCameraControl = (m_info.getFisheyeSupportModel ?? new List<string>()).Any(model => !string.IsNullOrEmpty(item.Model) && item.Model.Contains(model));
@@ -304,13 +305,19 @@ namespace CALRIVEX.control
             XElement channel = XElement.Parse(m_info.getStructureList((int)XMLServerInfo.TABLE_TYPE.StructureInfo_Recorder, 0, unit).XmlData ?? "<RecorderList/>")
                 .Descendants("VideoChnl").FirstOrDefault(c => (string)c.Attribute("CameraLID") == cameraLID.ToString()
                     && ((string)c.Parent.Attribute("Model") ?? string.Empty).Contains(CameraControlPanel.VISvrName));
-            uint cameraID;
-            if (channel == null || !uint.TryParse(XMLServerInfo.getVISVRCameraID((short)channel.Attribute("Chnl"), (string)channel.Parent.Attribute("IPA"), m_visvrCamIDs), out cameraID))
+            if (channel == null)
             {
                 return;
             }
-            m_viapi = new LibVIAPILight { IPAddr = (string)channel.Parent.Attribute("IPA"), Port = (ushort)(int)channel.Parent.Attribute("Port"),
-                UserName = (string)channel.Parent.Attribute("Username"), Password = (string)channel.Parent.Attribute("Password"), HttpTimeout = 3 };
+            // The server in use now (main or backup, from the recorder history), its credentials and the camera ID there.
+            string address = (string)channel.Parent.Attribute("IPA"), user = (string)channel.Parent.Attribute("Username"), password = (string)channel.Parent.Attribute("Password");
+            int port = (int)channel.Parent.Attribute("Port");
+            uint cameraID = 0;
+            if (!m_cameraPanel.RecRdd_GetVISVRInfo(address, port, (int)channel.Attribute("Chnl"), ref cameraID, ref address, ref port, ref user, ref password))
+            {
+                return;
+            }
+            m_viapi = new LibVIAPILight { IPAddr = address, Port = (ushort)port, UserName = user, Password = password, HttpTimeout = 3 };
             m_viapi.Open();
             m_viCameraID = cameraID;
         }
@@ -330,16 +337,21 @@ namespace CALRIVEX.control
                     { LibVIAPILight.PTZControl.RightDown, LibVIAPILight.PTZControl.PanRight, LibVIAPILight.PTZControl.RightUp } };
                 m_viapi.PanTilt(m_viCameraID, (int)dirs[Math.Sign(e.Pan) + 1, Math.Sign(e.Tilt) + 1], Math.Max(Math.Abs((int)e.Pan), Math.Abs((int)e.Tilt)) * 100 / 64);
             }
+            else
+            {
+                LogCommand("pan " + e.Pan + " tilt " + e.Tilt);
+            }
         }
 
-        /// <summary>Zoom, focus and iris of a video-server camera: 1/-1 drive (tele/far/open, wide/near/close), 0 stops.</summary>
+        /// <summary>Zoom, focus and iris of a video-server camera: 1/-1 drive (tele/far/open, wide/near/close), all 0 (release) stops.</summary>
         private void cameraPanel_onCameraCtlElemEvent(object sender, CameraCtlElemEventArg e)
         {
             if (m_viapi == null)
             {
+                LogCommand("zoom " + e.Zoom + " focus " + e.Focus + " iris " + e.iris);
                 return;
             }
-            if (e.Zoom == 0 || e.Focus == 0 || e.iris == 0)
+            if (e.Zoom == 0 && e.Focus == 0 && e.iris == 0)
             {
                 m_viapi.PanTilt(m_viCameraID, (int)LibVIAPILight.PTZControl.Stop, 0);
             }
