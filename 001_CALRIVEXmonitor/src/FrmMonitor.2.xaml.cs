@@ -409,9 +409,8 @@ namespace CALRIVEX.monitor
 			{
 				int i = e.ErrorNotice.ErrorCode;
 				// For these two device types, further OnError reports are held off while this
-				// handler runs. The flag is set back to 1 after the branches below, but an early
-				// return from the ignored decode, codec and display errors skips that reset and
-				// leaves it at 0.
+				// handler runs. The flag is set back to 1 after the branches below, and also
+				// before the early return for the ignored decode, codec and display errors.
 				if (uv.DeviceType == DeviceType_ASR500 || uv.DeviceType == DeviceType_VISVR)
 					uv.OnErrorEnable = 0;   //OnErrorを抑止
 				if (AudioStateError.Contains(i))
@@ -436,6 +435,8 @@ namespace CALRIVEX.monitor
 					 || (i == -2396)) // 画面表示エラー
 					{
 						// VE用エラーは無視する (クライアントに来ても無視する場合はここで落とす)
+						if (uv.DeviceType == DeviceType_ASR500 || uv.DeviceType == DeviceType_VISVR)
+							uv.OnErrorEnable = 1;    //OnErrorを許可
 						return;
 					}
 
