@@ -266,7 +266,10 @@ namespace CALRIVEX.monitor
                 UserViewCtrls[viewNum].ClearImage();
                 UserViewCtrls[viewNum].SettingBlackDisp = false;
             }
-            UserViewCtrls[viewNum].ConnectFlg = false;
+            if (contRet != -99)
+            {
+                UserViewCtrls[viewNum].ConnectFlg = false;
+            }
             UserViewCtrls[viewNum].ErrorMarkVisible = System.Windows.Visibility.Visible;
             // Only -99 runs the full teardown below. Any other code just marks the slot as not
             // connected and shows the error mark, and keeps the connection tables.
