@@ -392,9 +392,9 @@ namespace CALRIVEX.monitor
 
                                 if (eventMsg.MultiCastAutoStart != null)
                                 {
-                                    // The loop starts at 1, so view 0 does not get the multicast
+                                    // The loop starts at 0, so every view gets the multicast
                                     // auto-start setting.
-                                    for (int i = 1; i < UserViewCtrls.Count; i++)
+                                    for (int i = 0; i < UserViewCtrls.Count; i++)
                                     {
                                         UserViewCtrls[i].m_MultiCastAutoStart = eventMsg.MultiCastAutoStart;
                                     }
