@@ -757,9 +757,11 @@ namespace CALRIVEX.monitor
             OutputLog.OutputLog("[Call]opeMultiSyncTime framTime[" + framTime + "] DateTimeFormat[" + DateTimeFormat + "] playState[" + playState.ToString() + "]", LogLevel.INFO);
 
             DateTime time;
-            // The result of TryParseExact is not checked. On failure, time is DateTime.MinValue,
-            // and that value is converted and sent.
-            DateTime.TryParseExact(framTime, DateTimeFormat, null, System.Globalization.DateTimeStyles.None, out time);
+            // If the shown time does not match the pattern, nothing is sent and null is returned.
+            if (DateTime.TryParseExact(framTime, DateTimeFormat, null, System.Globalization.DateTimeStyles.None, out time) == false)
+            {
+                return null;
+            }
             // ToString here uses the current culture's separators. The two Replace calls below
             // change them to the invariant "/" and ":", so the string sent to the views has a
             // fixed form.
