@@ -1799,11 +1799,14 @@ namespace CALRIVEX.Lib.Cu950
 		{
 			try
 			{
-				_mpuStsList.Add(mpusts);
-				//キュー数を読み込み周期以下に制限
-				if (_mpuStsList.Count > READ_INTERVAL)
+				lock (_lockObject)
 				{
-					_mpuStsList.RemoveAt(0);
+					_mpuStsList.Add(mpusts);
+					//キュー数を読み込み周期以下に制限
+					if (_mpuStsList.Count > READ_INTERVAL)
+					{
+						_mpuStsList.RemoveAt(0);
+					}
 				}
 			}
 			catch(Exception e)
@@ -1822,7 +1825,10 @@ namespace CALRIVEX.Lib.Cu950
 		{
 			try
 			{
-				_mpuErrList.Add(mpuerr);
+				lock (_lockObject)
+				{
+					_mpuErrList.Add(mpuerr);
+				}
 			}
 			catch(Exception e)
 			{
