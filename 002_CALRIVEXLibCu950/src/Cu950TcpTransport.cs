@@ -244,6 +244,10 @@ namespace CALRIVEX.Lib.Cu950
             {
                 CloseTcpClient();
             }
+            catch (IOException ex)
+            {
+                CloseTcpClient();
+            }
 
             return false;
         }
