@@ -1083,6 +1083,11 @@ namespace CALRIVEX.monitor.ImageWindow
         {
             int ret = 0;
 
+            if (windowsFormsHost1.Child == null)
+            {
+                return ret;
+            }
+
             //切り出し画像サイズを取得する
             ret = ((UserPsapi)windowsFormsHost1.Child).GetFCropSize();
             Trace.WriteLine("GetFCropSize() : " + ret.ToString() );
@@ -1093,12 +1098,21 @@ namespace CALRIVEX.monitor.ImageWindow
 
             ret = ((UserPsapi)windowsFormsHost1.Child).GetFCropZoom(cropID);
             Trace.WriteLine("GetFCropZoom(" + cropID.ToString() +") : " + ret.ToString());
+            if (ret != 0)
+            {
+                return ret;
+            }
             int zoom = ((UserPsapi)windowsFormsHost1.Child).FCropZoomValue;	//ズーム値取得
 
-            // This uses the same tenths scale as FCropClickCentering, and it relies on a nonzero
-            // zoom from GetFCropZoom.
-            int drawW = imageW * 10 / zoom;
-            int drawH = imageH * 10 / zoom;
+            // This uses the same tenths scale as FCropClickCentering. A zoom of 0 or less keeps
+            // the full size.
+            int drawW = imageW;
+            int drawH = imageH;
+            if (0 < zoom)
+            {
+                drawW = imageW * 10 / zoom;
+                drawH = imageH * 10 / zoom;
+            }
 
             // パンチルト移動比は実測値を採用した。
             int movingRatio = 16;   //パンチルト移動比(レジストリの値でオーバーライド)
