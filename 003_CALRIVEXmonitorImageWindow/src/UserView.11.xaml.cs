@@ -251,13 +251,13 @@ namespace CALRIVEX.monitor.ImageWindow
                 if((dragZoomW / 4) < (dragZoomH / 3)){ // 高さが長い指定
                     zoomTimerInterval = selectAreaH * UserView.MIN_TIMER_INTERVAL / dragZoomH;
                 } else { // 横が長い
-                    zoomTimerInterval = selectAreaW * UserView.MIN_TIMER_INTERVAL / dragZoomW; // 現状の値はズーム操作請け元の値なので縦と横で除算が逆転するのは問題ない
+                    zoomTimerInterval = (0 < dragZoomW) ? selectAreaW * UserView.MIN_TIMER_INTERVAL / dragZoomW : UserView.MIN_TIMER_INTERVAL; // 現状の値はズーム操作請け元の値なので縦と横で除算が逆転するのは問題ない
                 }
             } else {
                 if((dragZoomW / 16) < (dragZoomH / 9)){ // 高さか長い ワイド解像度は必然的にこの条件になる
                     zoomTimerInterval = selectAreaH * UserView.MIN_TIMER_INTERVAL / dragZoomH;
                 } else {
-                    zoomTimerInterval = selectAreaW * UserView.MIN_TIMER_INTERVAL / dragZoomW; 
+                    zoomTimerInterval = (0 < dragZoomW) ? selectAreaW * UserView.MIN_TIMER_INTERVAL / dragZoomW : UserView.MIN_TIMER_INTERVAL; 
                 }
             }
             
