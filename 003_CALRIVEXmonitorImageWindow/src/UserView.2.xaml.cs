@@ -457,6 +457,9 @@ namespace CALRIVEX.monitor.ImageWindow
                 this.RetrySetPSAITimer.Tick -= new EventHandler(RetrySetPSAITimer_Tick);
                 RetrySetPSAITimer = null;
 
+                this.doubleClickTimer.Stop();
+                this.doubleClickTimer.Tick -= new EventHandler(doubleClickTimer_Tick);
+
                 if( (object)this.libResolveHost != null )
                 {
                     this.libResolveHost = null;
