@@ -681,9 +681,9 @@ namespace CALRIVEX.monitor.ImageWindow
                 }
             }
 
-            // A model listed in inetModeSupportRec yields 1 and is kept out of internet mode. A
+            // A model listed in uniMultiExceptModel yields 1 and is kept out of internet mode. A
             // null list yields -1.
-            int uniMultiExceptFlag = checkInetModeRec();
+            int uniMultiExceptFlag = checkUniMultiMode();
 
             // Internet mode is the fallback when multicast was not set. windowsFormsHost1.Child
             // must hold a UserPsapi here, because the cast is made without a null check.
