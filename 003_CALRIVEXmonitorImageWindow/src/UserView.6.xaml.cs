@@ -46,8 +46,12 @@ namespace CALRIVEX.monitor.ImageWindow
                 {
                     dblScore = DetectResultAsm.GetDetectScore(face);
                     // Faces scoring below _faceImageThreshold are skipped. They are not added to
-                    // the list, and they are not disposed in this loop.
-                    if (dblScore < _faceImageThreshold) continue;
+                    // the list, and they are disposed before moving on.
+                    if (dblScore < _faceImageThreshold)
+                    {
+                        ((DetectResult_ex)face).Dispose();
+                        continue;
+                    }
                     // The thumbnail is copied out as a byte array here because the result object
                     // is disposed a few lines further down.
                     byte[] img_arr = (byte[])ic.ConvertTo(((DetectResult_ex)face).dispThumb.GetData(), typeof(byte[]));
