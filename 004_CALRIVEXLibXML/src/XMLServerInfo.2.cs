@@ -415,6 +415,8 @@ namespace CALRIVEX.Lib.XML
                         int keycnt = 1;
                         foreach (config conf_work in list_config)
                         {
+                            if (string.IsNullOrEmpty(conf_work.key))
+                                continue;
                             if (key_value_paires.ContainsKey(conf_work.key))
                             {
                                 key_value_paires[conf_work.key] = conf_work.value;
