@@ -570,7 +570,7 @@ namespace CALRIVEX.Lib.XML
                             {
                                 if (int.TryParse(strNo, out streamNo) && (streamNo == 1 || streamNo == 2 || streamNo == 3 || streamNo == 4))
                                 {
-                                    dicRet[strModel] = streamNo;
+                                    dicRet[strModel] = (int)Math.Pow(2, streamNo - 1);
                                 }
                             }
                             else if (int.TryParse(strNo, out streamNo))

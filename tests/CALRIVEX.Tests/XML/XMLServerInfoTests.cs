@@ -140,6 +140,23 @@ namespace CALRIVEX.Tests.XML
         }
 
         [Fact]
+        public void MulticastAutoStartStreamsOfAModelAreOneBitEach()
+        {
+            string file = CacheFile("00001/list/01/iprosupportfunc.xml");
+            string shipped = File.ReadAllText(file);
+            try
+            {
+                File.WriteAllText(file, "<SupportFunc><IPRO Model=\"CAM3\"><Stream No=\"3\" MulticastAutoStart=\"0\" />" +
+                    "<Stream No=\"2\" MulticastAutoStart=\"1\" /><Stream No=\"4\" MulticastAutoStart=\"0\" /></IPRO></SupportFunc>");
+                Assert.Equal(4 | 8, login.Info.getIPROSUPPORT["CAM3"]);
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+            }
+        }
+
+        [Fact]
         public void SavedStylesComeBack()
         {
             XMLServerInfo info = LoginFixture.Login(2);
