@@ -2115,7 +2115,7 @@ namespace CALRIVEX.Lib.XML
                             //ドライブの空き容量が500MB未満の場合
                             if (Drvinfo.AvailableFreeSpace <= Warning_Drive_Size)
                             {
-                                resLocal = -3;
+                                Trace.WriteLine("writeLocalFile Warning: low drive space " + Drvinfo.Name);
                             }
 
                             Directory.CreateDirectory(path);
@@ -2923,7 +2923,11 @@ namespace CALRIVEX.Lib.XML
                 {
                     imgPath = l_Map_path + "\\map" + mapid.ToString("000") + MapImageFormat[(int)ResultMap.ImgDataFormat.JPG];
                     FileStream stream = new FileStream(imgPath, FileMode.Open, FileAccess.Read);
-                    System.Drawing.Bitmap mapimage = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromStream(stream);
+                    System.Drawing.Bitmap mapimage;
+                    using (System.Drawing.Image srcimage = System.Drawing.Image.FromStream(stream))
+                    {
+                        mapimage = new System.Drawing.Bitmap(srcimage);
+                    }
 
                     MemoryStream mem = new MemoryStream();
                     stream.Seek(0, SeekOrigin.Begin);
@@ -2958,7 +2962,11 @@ namespace CALRIVEX.Lib.XML
                 {
                     imgPath = l_Map_path + "\\map" + mapid.ToString("000") + MapImageFormat[(int)ResultMap.ImgDataFormat.PNG];
                     FileStream stream = new FileStream(imgPath, FileMode.Open, FileAccess.Read);
-                    System.Drawing.Bitmap mapimage = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromStream(stream);
+                    System.Drawing.Bitmap mapimage;
+                    using (System.Drawing.Image srcimage = System.Drawing.Image.FromStream(stream))
+                    {
+                        mapimage = new System.Drawing.Bitmap(srcimage);
+                    }
 
                     MemoryStream mem = new MemoryStream();
                     stream.Seek(0, SeekOrigin.Begin);
@@ -2993,7 +3001,11 @@ namespace CALRIVEX.Lib.XML
                 {
                     imgPath = l_Map_path + "\\map" + mapid.ToString("000") + MapImageFormat[(int)ResultMap.ImgDataFormat.BMP];
                     FileStream stream = new FileStream(imgPath, FileMode.Open, FileAccess.Read);
-                    System.Drawing.Bitmap mapimage = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromStream(stream);
+                    System.Drawing.Bitmap mapimage;
+                    using (System.Drawing.Image srcimage = System.Drawing.Image.FromStream(stream))
+                    {
+                        mapimage = new System.Drawing.Bitmap(srcimage);
+                    }
 
                     MemoryStream mem = new MemoryStream();
                     stream.Seek(0, SeekOrigin.Begin);
@@ -3378,6 +3390,8 @@ namespace CALRIVEX.Lib.XML
                             Hashtable key_value_paires = new Hashtable();
                             foreach (config conf_work in list_config)
                             {
+                                if (string.IsNullOrEmpty(conf_work.key))
+                                    continue;
                                 if (key_value_paires.ContainsKey(conf_work.key))
                                 {
                                     key_value_paires[conf_work.key] = conf_work.value;

@@ -179,6 +179,16 @@ namespace CALRIVEX.Tests.XML
             MonitorState read = LoginFixture.Login(2).getMonitorState;
             Assert.Equal(new short[] { 4, 1, 9, 1 }, read.ViewDiv);
             Assert.Equal(new short[] { 2, 3, 0, 0 }, read.DispPatern);
+
+            // A param without a key (an older or hand-edited file) is passed over on read and write.
+            string history = CacheFile("00002/history/history.xml");
+            XElement doc = XElement.Load(history);
+            doc.Add(new XElement("param", new XAttribute("value", "1")));
+            doc.Save(history);
+            state.ViewDiv[3] = 16;
+            info.MonitorWindowNumber = 4;
+            info.makeFile(state);
+            Assert.Equal(new short[] { 4, 1, 9, 16 }, LoginFixture.Login(2).getMonitorState.ViewDiv);
         }
 
         [Fact]
