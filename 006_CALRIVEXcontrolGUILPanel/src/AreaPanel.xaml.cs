@@ -94,8 +94,8 @@ namespace CALRIVEX.control.GUI.LPanel
                select el;
 
             // The array is sized to every Area element, but infoNum only advances on a successful
-            // parse, so a failed element leaves its slot half-filled and later slots empty; the
-            // sort and display loop below see those slots.
+            // parse, so a failed element leaves its slot half-filled and later slots empty; only
+            // the parsed slots with an AreaID reach the sort and display loop below.
             AreaItemInfo[] ItemInfo = new AreaItemInfo[areas.Count()];
 
             //分析祖先 xml 檔的資料至 itemInfo
@@ -168,6 +168,7 @@ namespace CALRIVEX.control.GUI.LPanel
             W_AreaItem = new AreaItem[areas.Count()];
             int W_Count = 0;
 
+            ItemInfo = ItemInfo.Take(infoNum).Where(i => i.A_AreaID != null).ToArray();
             Array.Sort(ItemInfo);
 
             //從遠端取回的 xml 檔解析成 userPanel 看到的畫面
