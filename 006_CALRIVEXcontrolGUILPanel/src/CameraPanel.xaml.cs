@@ -1764,6 +1764,8 @@ namespace CALRIVEX.control.GUI.LPanel
         internal void setXMLGlobal(int iCameraTreeType)
         {
             _iCameraTreeType = iCameraTreeType;
+            Now_Sel_LogicID = -1;
+            Now_Select_Type = -1;
 
             AllItemRemove();
             if (cameraDataTable.Rows.Count > 0)
@@ -2036,8 +2038,8 @@ namespace CALRIVEX.control.GUI.LPanel
                 List<int> CamGroupIDList = new List<int>();
                 foreach (DataRow row in cameraDataTable.Rows)
                 {
-                    // Unlike Rebulid, this sets no sort here. Grouped items take whatever sort the
-                    // DefaultView already has.
+                    // As in Rebulid, the sort for grouped items is set after the group list is
+                    // built.
                     if (CamGroupIDList.Contains((int)row["CamGroupID"]) == false)
                     {
                         CamGroupIDList.Add((int)row["CamGroupID"]);
@@ -2049,6 +2051,15 @@ namespace CALRIVEX.control.GUI.LPanel
                 {
                     CamGroupIDList.Remove(-1);
                     CamGroupIDList.Add(-1);
+                }
+
+                if (iCameraTreeType == 0)
+                {
+                    cameraDataTable.DefaultView.Sort = "CamGroupID ASC,LogicalID ASC";
+                }
+                else if (iCameraTreeType == 2)
+                {
+                    cameraDataTable.DefaultView.Sort = "CamGroupID ASC,Title ASC";
                 }
 
                 AddCameraGroup(CamGroupIDList, cameraDataTable);
