@@ -610,6 +610,24 @@ namespace CALRIVEX.control.GUI.LPanel
                 // caller receives a failure event.
                 evapi.PlayControl(1, 1);
                 evapi.Close();
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine(e.ToString());
+                try
+                {
+                    if (evapi.IsOpened())
+                    {
+                        evapi.Close();
+                    }
+                }
+                catch (Exception ce)
+                {
+                    System.Diagnostics.Trace.WriteLine(ce.ToString());
+                }
+            }
+            try
+            {
                 createOnGotImage();
             }
             catch (Exception e)
@@ -646,6 +664,24 @@ namespace CALRIVEX.control.GUI.LPanel
                 }
                 viapi.PlayControl(1, 1);
                 viapi.Close();
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine(e.ToString());
+                try
+                {
+                    if (viapi.IsOpened())
+                    {
+                        viapi.Close();
+                    }
+                }
+                catch (Exception ce)
+                {
+                    System.Diagnostics.Trace.WriteLine(ce.ToString());
+                }
+            }
+            try
+            {
                 createOnGotImage();
             }
             catch (Exception e)
@@ -1015,6 +1051,13 @@ namespace CALRIVEX.control.GUI.LPanel
                 {
                     psapi.Close();
                 }
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex.ToString());
+            }
+            try
+            {
                 createOnGotImage();
             }
             catch (Exception ex)
@@ -1032,6 +1075,13 @@ namespace CALRIVEX.control.GUI.LPanel
                 {
                     psapi.Close();
                 }
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex.ToString());
+            }
+            try
+            {
                 createOnGotImage();
             }
             catch (Exception ex)
@@ -1114,12 +1164,12 @@ namespace CALRIVEX.control.GUI.LPanel
             {
                 foreach (MaskingData wkMasking in maskInfo.MaskingDataList)
                 {
-                    // Mask corners are scaled against the full display size, not the fitted image
-                    // size, and then shifted by the offset.
-                    posx1 = getPositionFromSizeRatio(wkMasking.MaskTop.PosX, maskInfo.AspectRate.PosX, dspW);
-                    posy1 = getPositionFromSizeRatio(wkMasking.MaskTop.PosY, maskInfo.AspectRate.PosY, dspH);
-                    posx2 = getPositionFromSizeRatio(wkMasking.MaskBottom.PosX, maskInfo.AspectRate.PosX, dspW);
-                    posy2 = getPositionFromSizeRatio(wkMasking.MaskBottom.PosY, maskInfo.AspectRate.PosY, dspH);
+                    // Mask corners are scaled against the fitted image size and then shifted by
+                    // the offset.
+                    posx1 = getPositionFromSizeRatio(wkMasking.MaskTop.PosX, maskInfo.AspectRate.PosX, (int)imgW);
+                    posy1 = getPositionFromSizeRatio(wkMasking.MaskTop.PosY, maskInfo.AspectRate.PosY, (int)imgH);
+                    posx2 = getPositionFromSizeRatio(wkMasking.MaskBottom.PosX, maskInfo.AspectRate.PosX, (int)imgW);
+                    posy2 = getPositionFromSizeRatio(wkMasking.MaskBottom.PosY, maskInfo.AspectRate.PosY, (int)imgH);
 
                     //オフセットをたす
                     posx1 = posx1 + (int)offsetX;
