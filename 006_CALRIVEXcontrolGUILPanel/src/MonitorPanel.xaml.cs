@@ -439,6 +439,7 @@ namespace CALRIVEX.control.GUI.LPanel
                     // array with unfilled slots when nothing parsed.
                     if (itemArySize != 0)
                     {
+                        Array.Resize(ref itemAry, itemArySize);
                         Array.Sort(itemAry);
                         foreach (ControllerItemInfo d in itemAry)
                         {
@@ -537,6 +538,7 @@ namespace CALRIVEX.control.GUI.LPanel
             string[] strRet = new string[srcTitle.Length];
             int i = 0;
             List<int> tempIList = new List<int>();
+            List<string> tempSList = new List<string>();
             int len = 0;
             bool exitflg = false;
             foreach (string title in srcTitle)
@@ -547,6 +549,7 @@ namespace CALRIVEX.control.GUI.LPanel
                     if (Int32.TryParse(title, out tempInt))
                     {
                         tempIList.Add(tempInt);
+                        tempSList.Add(title);
                         len++;
                     }
                 }
@@ -555,13 +558,14 @@ namespace CALRIVEX.control.GUI.LPanel
                     exitflg = true;
                 }
             }
-            // The sort is numeric, so "3" comes before "12". Leading zeros are lost in the round
-            // trip, so "007" comes back as "7".
+            // The sort is numeric, so "3" comes before "12". Each DevId keeps its original text,
+            // so "007" comes back as "007".
             tempIList.Sort();
+            tempSList = tempSList.OrderBy(s => Int32.Parse(s)).ToList();
 
             for (i = 0; i < len; i++)
             {
-                strRet[i] = tempIList[i].ToString();
+                strRet[i] = tempSList[i];
             }
             //空文字は終端へ
             if (exitflg)
@@ -601,13 +605,15 @@ namespace CALRIVEX.control.GUI.LPanel
 
                 IEnumerable<XElement> elements;
                 string strtitle = title_s;
+                if (strtitle == null)
+                    continue;
                 // Monitors with an empty or missing DevId are collected under the empty-name
                 // title. That group gets no split icon and no title-click handler.
                 if (strtitle.Equals(Properties.Resources.msg1203))
                 {
                     try
                     {
-                        elements = docRoot.Descendants("Monitor").Where(n => String.IsNullOrEmpty((string)n.Attribute("DevId")) && short.Parse(n.Attribute("AreaID").Value) == area_number);
+                        elements = docRoot.Descendants("Monitor").Where(n => String.IsNullOrEmpty((string)n.Attribute("DevId")) && short.Parse(n.Attribute("AreaID").Value) == area_number).ToList();
                     }
                     catch
                     {
@@ -630,7 +636,7 @@ namespace CALRIVEX.control.GUI.LPanel
 
                     try
                     {
-                        elements = docRoot.Descendants("Monitor").Where(n => (string)n.Attribute("DevId") == title_s && short.Parse(n.Attribute("AreaID").Value) == area_number);
+                        elements = docRoot.Descendants("Monitor").Where(n => (string)n.Attribute("DevId") == title_s && short.Parse(n.Attribute("AreaID").Value) == area_number).ToList();
                     }
                     catch
                     {
@@ -719,6 +725,7 @@ namespace CALRIVEX.control.GUI.LPanel
                 }
                 if (itemArySize != 0)
                 {
+                    Array.Resize(ref itemAry, itemArySize);
                     // Unnamed groups keep document order, and named groups are sorted by
                     // MonitorItemInfo's own ordering. After this, itemAry[0] is the item used for
                     // home matching.
@@ -897,6 +904,8 @@ namespace CALRIVEX.control.GUI.LPanel
             {
                 //ChNum check
                 string strtitle = title_s;
+                if (strtitle == null)
+                    continue;
                 // The home group index cycles through the CCs only on the first pass. Once it
                 // reaches CCNumber, firstflag turns false, and every later title is checked
                 // against group 0 and then bumped to 1.
@@ -911,7 +920,7 @@ namespace CALRIVEX.control.GUI.LPanel
                 {
                     try
                     {
-                        elements = docRoot.Descendants("Monitor").Where(n => String.IsNullOrEmpty((string)n.Attribute("DevId")) && short.Parse(n.Attribute("AreaID").Value) == area_number);
+                        elements = docRoot.Descendants("Monitor").Where(n => String.IsNullOrEmpty((string)n.Attribute("DevId")) && short.Parse(n.Attribute("AreaID").Value) == area_number).ToList();
                     }
                     catch
                     {
@@ -928,7 +937,7 @@ namespace CALRIVEX.control.GUI.LPanel
                 {
                     try
                     {
-                        elements = docRoot.Descendants("Monitor").Where(n => (string)n.Attribute("DevId") == title_s && short.Parse(n.Attribute("AreaID").Value) == area_number);
+                        elements = docRoot.Descendants("Monitor").Where(n => (string)n.Attribute("DevId") == title_s && short.Parse(n.Attribute("AreaID").Value) == area_number).ToList();
                     }
                     catch
                     {
@@ -1012,6 +1021,7 @@ namespace CALRIVEX.control.GUI.LPanel
                 }
                 if (itemArySize != 0)
                 {
+                    Array.Resize(ref itemAry, itemArySize);
                     if (strtitle != "No NAME" && !strtitle.Equals(Properties.Resources.msg1203))
                     {
                         Array.Sort(itemAry);
@@ -1157,7 +1167,7 @@ namespace CALRIVEX.control.GUI.LPanel
                 // strDevType and monitorTitle are set only by setMonItemBorderVisibility. Any
                 // model that contains "ASM970" selects the ASM layout, and every other model is
                 // treated as GXD.
-                if (strDevice.Contains(OWN_MONITOR))
+                if (strDevice != null && strDevice.Contains(OWN_MONITOR))
                 {
                     style_window.SelectMonitorID(MonDevice.ASM);
                     style_window.label1.Text = Properties.Resources.msg1214 + OWN_MONITOR + Properties.Resources.msg1215 + strMonitorTitle + Properties.Resources.msg1216;
