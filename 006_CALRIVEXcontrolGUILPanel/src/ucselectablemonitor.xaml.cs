@@ -76,6 +76,7 @@ namespace CALRIVEX.control.GUI.LPanel
         private DispatcherTimer _tmrUpdate;
         private DispatcherTimer _tmrImageUpdate;
         private bool _isOpened = false;
+        private bool _isOpenRequested = false;
 
         private string _strTitle = "";
         private string _strDevType = "";
@@ -240,6 +241,7 @@ namespace CALRIVEX.control.GUI.LPanel
             // update timer.
             MakeAnimation(0);
             _isOpened = false;
+            _isOpenRequested = false;
             StopUpdateTimer();
             StopGetMonDevWorker();
             StopImageUpdateTimer();
@@ -249,6 +251,7 @@ namespace CALRIVEX.control.GUI.LPanel
 
         public void Open()
         {
+            _isOpenRequested = true;
             StartWorker(AfterWork.OpenPanel);   
         }
 
@@ -444,6 +447,8 @@ namespace CALRIVEX.control.GUI.LPanel
 
                     // The panel is revealed only after the first fetch has succeeded. A failed
                     // fetch leaves it collapsed, and no timers are started.
+                    if (!_isOpenRequested)
+                        return;
                     MakeAnimation(MYWIDTH);
                     _isOpened = true;
                     StartUpdateTimer();
@@ -573,14 +578,22 @@ namespace CALRIVEX.control.GUI.LPanel
                     {
                         try
                         {
-                            _objSelectedMonDevInfo.AreaID =
-                                (string)device.Attribute("AreaID");
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                int curArea, curLid;
+                                if (int.TryParse(_objSelectedMonDevInfo.AreaID, out curArea) && curArea == map &&
+                                    int.TryParse(_objSelectedMonDevInfo.LogicalID, out curLid) && curLid == mon)
+                                {
+                                    _objSelectedMonDevInfo.AreaID =
+                                        (string)device.Attribute("AreaID");
 
-                            _objSelectedMonDevInfo.DevId =
-                                (string)device.Attribute("DevId");
+                                    _objSelectedMonDevInfo.DevId =
+                                        (string)device.Attribute("DevId");
 
-                            _objSelectedMonDevInfo.LogicalID =
-                                (string)device.Attribute("LogicalID");
+                                    _objSelectedMonDevInfo.LogicalID =
+                                        (string)device.Attribute("LogicalID");
+                                }
+                            }));
 
                             _objSelectedMonDevInfo.SWType =
                                 (string)device.Attribute("SWType");
