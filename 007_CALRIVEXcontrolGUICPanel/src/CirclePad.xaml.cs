@@ -28,6 +28,7 @@ namespace CALRIVEX.control.GUI.CPanel
         private volatile short _pan;
         private volatile short _tilt;
         private volatile object _sender;
+        private volatile Thread _senderThread;
         /// <summary>
         /// Gate that lets only one sender thread start per TIME_SPAN. It is cleared when a thread
         /// starts and set again by m_ClickTimer_Tick.
@@ -217,7 +218,7 @@ namespace CALRIVEX.control.GUI.CPanel
         {
             // Runs on its own thread until a button-up or leave clears _mouseDownFlg. It re-sends
             // the current _pan/_tilt every TIME_SPAN.
-            while (_mouseDownFlg)
+            while (_mouseDownFlg && _senderThread == Thread.CurrentThread)
             {
                 // _pan and _tilt are copied before use because the UI thread can change them while
                 // this loop runs.
@@ -256,6 +257,7 @@ namespace CALRIVEX.control.GUI.CPanel
             m_ClickTimer.Interval = TIME_SPAN;
             this.m_ClickTimer.Start();
             Thread thread = new Thread(new ThreadStart(this.CircleClickSend));
+            _senderThread = thread;
             thread.Start();
             CALRIVEX.control.GUI.WriteLog.ClsOutputCtrLog objLog = new CALRIVEX.control.GUI.WriteLog.ClsOutputCtrLog();
             objLog.OutputLog("[EVENT_CALL]onPointEvent ★thread start★ [Pan:" + _pan.ToString() + "][Tilt:" + _tilt.ToString() + "]", CALRIVEX.Lib.WriteLog.LogLevel.LV_DEBUG);
@@ -434,7 +436,7 @@ namespace CALRIVEX.control.GUI.CPanel
         {
             // Loops until _threadStop is set by a button-up, a leave or any MouseMove over the
             // circle.
-            while (!_threadStop)
+            while (!_threadStop && _senderThread == Thread.CurrentThread)
             {
                 if (onPointEvent != null)
                 {
@@ -462,6 +464,7 @@ namespace CALRIVEX.control.GUI.CPanel
             m_ClickTimer.Interval = TIME_SPAN;
             this.m_ClickTimer.Start();
             Thread thread = new Thread(new ThreadStart(this.PanTiltSend));
+            _senderThread = thread;
             thread.Start();
             CALRIVEX.control.GUI.WriteLog.ClsOutputCtrLog objLog = new CALRIVEX.control.GUI.WriteLog.ClsOutputCtrLog();
             objLog.OutputLog("[EVENT_CALL]onPointEvent ★thread start★ [Pan:" + _pan.ToString() + "][Tilt:" + _tilt.ToString() + "]", CALRIVEX.Lib.WriteLog.LogLevel.LV_DEBUG);
