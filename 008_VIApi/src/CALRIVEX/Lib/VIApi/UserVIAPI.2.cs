@@ -94,19 +94,19 @@ namespace CALRIVEX.Lib.VIApi
             short state = 0;
             // Both left and right pressed is checked first, because each single-button test would
             // also match that case.
-            if ((Control.ModifierKeys & Keys.LButton) != 0 && (Control.ModifierKeys & Keys.RButton) != 0)
+            if ((Control.MouseButtons & MouseButtons.Left) != 0 && (Control.MouseButtons & MouseButtons.Right) != 0)
             {
                 state = (short)MouseStateType.MOUSE_BOTH_PRESSED;
             }
-            else if ((Control.ModifierKeys & Keys.LButton) != 0)
+            else if ((Control.MouseButtons & MouseButtons.Left) != 0)
             {
                 state = (short)MouseStateType.MOUSE_LEFT_PRESSED;
             }
-            else if ((Control.ModifierKeys & Keys.RButton) != 0)
+            else if ((Control.MouseButtons & MouseButtons.Right) != 0)
             {
                 state = (short)MouseStateType.MOUSE_RIGHT_PRESSED;
             }
-            else if ((Control.ModifierKeys & Keys.MButton) != 0)
+            else if ((Control.MouseButtons & MouseButtons.Middle) != 0)
             {
                 state = (short)MouseStateType.MOUSE_MIDDLE_PRESSED;
             }
@@ -136,19 +136,19 @@ namespace CALRIVEX.Lib.VIApi
             short shift = this.ToMouseEventShiftType();
             short button = 0;
             short state = 0;
-            if ((Control.ModifierKeys & Keys.LButton) != 0 && (Control.ModifierKeys & Keys.RButton) != 0)
+            if ((Control.MouseButtons & MouseButtons.Left) != 0 && (Control.MouseButtons & MouseButtons.Right) != 0)
             {
                 state = (short)MouseStateType.MOUSE_BOTH_PRESSED;
             }
-            else if ((Control.ModifierKeys & Keys.LButton) != 0)
+            else if ((Control.MouseButtons & MouseButtons.Left) != 0)
             {
                 state = (short)MouseStateType.MOUSE_LEFT_PRESSED;
             }
-            else if ((Control.ModifierKeys & Keys.RButton) != 0)
+            else if ((Control.MouseButtons & MouseButtons.Right) != 0)
             {
                 state = (short)MouseStateType.MOUSE_RIGHT_PRESSED;
             }
-            else if ((Control.ModifierKeys & Keys.MButton) != 0)
+            else if ((Control.MouseButtons & MouseButtons.Middle) != 0)
             {
                 state = (short)MouseStateType.MOUSE_MIDDLE_PRESSED;
             }
@@ -1115,12 +1115,13 @@ namespace CALRIVEX.Lib.VIApi
                             else
                             {
                                 //映像描画
+                                bool frameStored = false;
                                 for (int i = 0; i < MonitorInfoList.Count; i++)
                                 {
                                     MonitorInfoInternal info = MonitorInfoList[i];
                                     // A frame goes only to monitors whose CameraID matches. A
                                     // frame with no matching monitor is not stored, and its handle
-                                    // is not deleted here.
+                                    // is deleted after the loop.
                                     if (frameInfo.cameraID == info.BaseInfo.CameraID)
                                     {
                                         try
@@ -1131,7 +1132,18 @@ namespace CALRIVEX.Lib.VIApi
                                                 UA.DeleteObject(info.DispImage);
                                                 info.DispImage = System.IntPtr.Zero;
                                             }
-                                            info.DispImage = frameInfo.frame;
+                                            if (frameStored)
+                                            {
+                                                using (Bitmap copy = Image.FromHbitmap(frameInfo.frame))
+                                                {
+                                                    info.DispImage = copy.GetHbitmap();
+                                                }
+                                            }
+                                            else
+                                            {
+                                                info.DispImage = frameInfo.frame;
+                                                frameStored = true;
+                                            }
                                         }
                                         finally
                                         {
@@ -1146,6 +1158,10 @@ namespace CALRIVEX.Lib.VIApi
                                         // type.
                                         MonitorInfoList[i] = info;
                                     }
+                                }
+                                if (!frameStored && frameInfo.frame != System.IntPtr.Zero)
+                                {
+                                    UA.DeleteObject(frameInfo.frame);
                                 }
                                 DispImage_CameraID = frameInfo.cameraID;
                             }
