@@ -94,7 +94,7 @@ namespace CALRIVEX.Lib.VIApi
         }
 
         /// <summary>
-        /// A left or right press with the other button in ModifierKeys is reported as the combined
+        /// A left or right press with the other button in MouseButtons is reported as the combined
         /// left+right type. If no listed button is pressed, the result is 0.
         /// </summary>
         private Int16 ToMouseEventButtonTypeWithLR(System.Windows.Forms.MouseEventArgs e)
@@ -103,7 +103,7 @@ namespace CALRIVEX.Lib.VIApi
 
             if ((e.Button & MouseButtons.Left) != 0)
             {
-                if ((System.Windows.Forms.Control.ModifierKeys & Keys.RButton) != 0)
+                if ((System.Windows.Forms.Control.MouseButtons & MouseButtons.Right) != 0)
                 {
                     res = (Int16)mouseButtonType.MOUSE_EVENT_LEFTTB_RIGHTBT;
                 }
@@ -114,7 +114,7 @@ namespace CALRIVEX.Lib.VIApi
             }
             else if ((e.Button & MouseButtons.Right) != 0)
             {
-                if ((System.Windows.Forms.Control.ModifierKeys & Keys.LButton) != 0)
+                if ((System.Windows.Forms.Control.MouseButtons & MouseButtons.Left) != 0)
                 {
                     res = (Int16)mouseButtonType.MOUSE_EVENT_LEFTTB_RIGHTBT;
                 }
