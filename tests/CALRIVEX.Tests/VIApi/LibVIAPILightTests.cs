@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using CALRIVEX.Lib.VIApi;
 using VIServer;
 using Xunit;
@@ -90,6 +91,49 @@ namespace CALRIVEX.Tests.VIApi
                 string expected = Line(1, "09:00:30", "09:20:10", "SCH") + Line(1, "09:40:00", "10:00:00", "SCH") + Line(2, "01:00:00", "01:10:00", "VMD");
                 Assert.Equal(expected, lib.SearchResult);
             });
+        }
+
+        [Fact]
+        public void SearchKeepsRunsWithoutMotionAsScheduleAndGivesEachRunOnce()
+        {
+            // Camera 1 records 18:00:30-18:20:10 and 18:40-19:00 (server time); motion in the first
+            // run, in the gap between them and in the second run, then in the second run only.
+            Assert.Equal(Line(1, "09:05:00", "09:06:00", "VMD") + Line(1, "09:50:00", "09:51:00", "VMD"),
+                SearchWithMotion("18:05:00", "18:30:00", "18:50:00"));
+            Assert.Equal(Line(1, "09:00:30", "09:20:10", "SCH") + Line(1, "09:50:00", "09:51:00", "VMD"),
+                SearchWithMotion("18:50:00"));
+        }
+
+        /// <summary>The search result of camera 1 on a server whose data adds a minute of motion at each time.</summary>
+        private static string SearchWithMotion(params string[] motionStarts)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "viserver" + Guid.NewGuid().ToString("N") + ".xml");
+            XElement xml;
+            using (Stream s = typeof(StandInServer).Assembly.GetManifestResourceStream("VIServer.xml"))
+            {
+                xml = XElement.Load(s);
+            }
+            foreach (string start in motionStarts)
+            {
+                DateTime t = DateTime.Parse("2024-01-10T" + start);
+                xml.Add(new XElement("Motion", new XAttribute("camera", 1), new XAttribute("start", t), new XAttribute("end", t.AddMinutes(1))));
+            }
+            xml.Save(data);
+            try
+            {
+                using (StandInServer server = new StandInServer(data))
+                {
+                    LibVIAPILight lib = Connect(server);
+                    Assert.Equal(0, lib.Open());
+                    lib.SearchResultFilterEndTime = 0;
+                    Assert.Equal(0, lib.Search(new uint[] { 1 }, "2024/01/10U00:00:00", "2024/01/10U12:00:00", 0x104, 0));
+                    return lib.SearchResult;
+                }
+            }
+            finally
+            {
+                File.Delete(data);
+            }
         }
 
         private static string Line(int cam, string start, string end, string type)

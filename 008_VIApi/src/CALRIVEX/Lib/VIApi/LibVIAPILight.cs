@@ -1665,14 +1665,14 @@ namespace CALRIVEX.Lib.VIApi
                                 }
 
                                 // strIndex marks the first range not yet emitted. Ranges between
-                                // it and this motion's range are emitted with rectype 1.
+                                // it and this motion's range are emitted with their own rectype.
                                 if (j >= strIndex && j < strDTIndex)
                                 {
                                     fAppendItem = true;
                                     StartEndDateTimeAndRecType addItem = new StartEndDateTimeAndRecType();
                                     addItem.start = minuteList[j].start;
                                     addItem.end = minuteList[j].end;
-                                    addItem.rectype = 1;
+                                    addItem.rectype = minuteList[j].rectype;
                                     addItem.fAdjustStart = minuteList[j].fAdjustStart;
                                     addItem.fAdjustEnd = minuteList[j].fAdjustEnd;
                                     resultList.Add(addItem);
@@ -1737,9 +1737,8 @@ namespace CALRIVEX.Lib.VIApi
                                 }
                             }
                         }
-                        // When neither end matched, endDTIndex is -1 and strIndex resets to 0, so
-                        // earlier ranges can be emitted again by the next motion item.
-                        strIndex = endDTIndex + 1;
+                        // When neither end matched, strIndex stays, so no range is emitted twice.
+                        strIndex = endDTIndex >= 0 ? endDTIndex + 1 : strIndex;
                     }
                     if (fAppendItem && strIndex <= minuteList.Count - 1)
                     {

@@ -329,7 +329,7 @@ namespace CALRIVEX.Lib.VIApi
                                 StartEndDateTimeAndRecType item = new StartEndDateTimeAndRecType();
                                 item.start = minuteList[index].start;
                                 item.end = minuteList[index].end;
-                                item.rectype = 1;
+                                item.rectype = minuteList[index].rectype;
                                 item.fAdjustStart = minuteList[index].fAdjustStart;
                                 item.fAdjustEnd = minuteList[index].fAdjustEnd;
                                 resultList.Add(item);
@@ -400,7 +400,7 @@ namespace CALRIVEX.Lib.VIApi
                     // Runs up to endIndex are consumed; later events and the tail copy start after
                     // them. Output stays in time order only if motion events arrive ascending and
                     // non-overlapping.
-                    nextIndex = endIndex + 1;
+                    nextIndex = endIndex >= 0 ? endIndex + 1 : nextIndex;
                 }
 
                 // Runs after the last event are copied with their own rectype.
