@@ -355,9 +355,10 @@ namespace CALRIVEX.Lib.VIApi
 			//外部様描画ウィンドウプロシージャを開放
 			for (int i = 0; i < MonitorInfoList.Count; i++)
 			{
-				// Every hooked window gets its original procedure back. No textures are released
-				// on this path.
+				// Every hooked window gets its original procedure back, and its textures are
+				// released.
 				UA.SetWindowLong(MonitorInfoList[i].BaseInfo.WindowHandle, UA.GWL_WNDPROC, MonitorInfoList[i].OriginalWndPorc);
+				ReleaseDirectXGraphics(MonitorInfoList[i].BaseInfo.WindowHandle);
 			}
 
 			//待機へ
