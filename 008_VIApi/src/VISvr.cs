@@ -2272,12 +2272,12 @@ public class VISvr
         sb.Append("</CommandCode><UID id=\"ref-3\">");
         if (!string.IsNullOrEmpty(user))
         {
-            sb.Append(user);
+            sb.Append(System.Security.SecurityElement.Escape(user));
         }
         sb.Append("</UID><PWD>");
         if (!string.IsNullOrEmpty(pass))
         {
-            sb.Append(pass);
+            sb.Append(System.Security.SecurityElement.Escape(pass));
         }
         sb.Append("</PWD>\r\n<CookieID>").Append(connToken.ToString()).Append("</CookieID>\r\n");
         sb.Append("<CTKs>0</CTKs>\r\n");

@@ -107,27 +107,45 @@ namespace CALRIVEX.Tests.VIApi
         /// <summary>The search result of camera 1 on a server whose data adds a minute of motion at each time.</summary>
         private static string SearchWithMotion(params string[] motionStarts)
         {
+            return WithEditedData(xml =>
+            {
+                foreach (string start in motionStarts)
+                {
+                    DateTime t = DateTime.Parse("2024-01-10T" + start);
+                    xml.Add(new XElement("Motion", new XAttribute("camera", 1), new XAttribute("start", t), new XAttribute("end", t.AddMinutes(1))));
+                }
+            }, "admin", lib =>
+            {
+                lib.SearchResultFilterEndTime = 0;
+                Assert.Equal(0, lib.Search(new uint[] { 1 }, "2024/01/10U00:00:00", "2024/01/10U12:00:00", 0x104, 0));
+                return lib.SearchResult;
+            });
+        }
+
+        [Fact]
+        public void CredentialsWithXmlSpecialCharactersStillGetTheCameras()
+        {
+            Assert.Equal(2, WithEditedData(xml => xml.SetAttributeValue("password", "a&b<c"), "a&b<c", lib => lib.GetNumCamera()));
+        }
+
+        /// <summary>Runs test with a LibVIAPILight opened with password on a server whose built-in data edit has changed.</summary>
+        private static T WithEditedData<T>(Action<XElement> edit, string password, Func<LibVIAPILight, T> test)
+        {
             string data = Path.Combine(Path.GetTempPath(), "viserver" + Guid.NewGuid().ToString("N") + ".xml");
             XElement xml;
             using (Stream s = typeof(StandInServer).Assembly.GetManifestResourceStream("VIServer.xml"))
             {
                 xml = XElement.Load(s);
             }
-            foreach (string start in motionStarts)
-            {
-                DateTime t = DateTime.Parse("2024-01-10T" + start);
-                xml.Add(new XElement("Motion", new XAttribute("camera", 1), new XAttribute("start", t), new XAttribute("end", t.AddMinutes(1))));
-            }
+            edit(xml);
             xml.Save(data);
             try
             {
                 using (StandInServer server = new StandInServer(data))
                 {
-                    LibVIAPILight lib = Connect(server);
+                    LibVIAPILight lib = Connect(server, password);
                     Assert.Equal(0, lib.Open());
-                    lib.SearchResultFilterEndTime = 0;
-                    Assert.Equal(0, lib.Search(new uint[] { 1 }, "2024/01/10U00:00:00", "2024/01/10U12:00:00", 0x104, 0));
-                    return lib.SearchResult;
+                    return test(lib);
                 }
             }
             finally
