@@ -186,17 +186,17 @@ namespace CALRIVEX.monitor
 				case 44: // Left Top
 					if (_isFace)
 					{
-						Byte[] fev = null;
-						int hw = 0;
-						int hwf = 0;
-						int fe = 0;
-						int feh = 0;
+						Byte[] image = null;
+						int x = 0;
+						int y = 0;
+						int w = 0;
+						int h = 0;
 						// Face-tracking actions always read the thumbnail from view 0. When
 						// GetFaceTrack fails, nothing is sent.
-						if (UserViewCtrls[0].GetFaceTrack(ref fev, ref hw, ref hwf, ref fe, ref feh))
+						if (UserViewCtrls[0].GetFaceTrack(ref image, ref x, ref y, ref w, ref h))
 						{
 							StartFaceTrack(2);
-							View_FaceThumbOperateEventHandler(fev, 2, hw, hwf, fe, feh);
+							View_FaceThumbOperateEventHandler(image, 2, x, y, w, h);
 							e.FunctionNo = 32;                
 						}
 					}
@@ -206,15 +206,15 @@ namespace CALRIVEX.monitor
 				case 45: // Left Bottom
 					if (_isFace)
 					{
-						Byte[] fevi = null;
-						int hwv = 0;
-						int hwfn = 0;
-						int feo = 0;
-						int fehj = 0;
-						if (UserViewCtrls[0].GetFaceTrack(ref fevi, ref hwv, ref hwfn, ref feo, ref fehj))
+						Byte[] image = null;
+						int x = 0;
+						int y = 0;
+						int w = 0;
+						int h = 0;
+						if (UserViewCtrls[0].GetFaceTrack(ref image, ref x, ref y, ref w, ref h))
 						{
 							StartFaceTrack(3);
-							View_FaceThumbOperateEventHandler(fevi, 3, hwv, hwfn, feo, fehj);
+							View_FaceThumbOperateEventHandler(image, 3, x, y, w, h);
 							e.FunctionNo = 32;
 						}
 					}
@@ -224,15 +224,15 @@ namespace CALRIVEX.monitor
 				case 46: // Right Top
 					if (_isFace)
 					{
-						Byte[] fevik = null;
-						int hwvl = 0;
-						int hwfno = 0;
-						int feop = 0;
-						int fehjq = 0;
-						if (UserViewCtrls[0].GetFaceTrack(ref fevik, ref hwvl, ref hwfno, ref feop, ref fehjq))
+						Byte[] image = null;
+						int x = 0;
+						int y = 0;
+						int w = 0;
+						int h = 0;
+						if (UserViewCtrls[0].GetFaceTrack(ref image, ref x, ref y, ref w, ref h))
 						{
 							StartFaceTrack(5);
-							View_FaceThumbOperateEventHandler(fevik, 5, hwvl, hwfno, feop, fehjq);
+							View_FaceThumbOperateEventHandler(image, 5, x, y, w, h);
 							e.FunctionNo = 32;
 						}
 					}
@@ -242,15 +242,15 @@ namespace CALRIVEX.monitor
 				case 47: // Right Bottom
 					if (_isFace)
 					{
-						Byte[] fevikw = null;
-						int hwvlw = 0;
-						int hwfnoe = 0;
-						int feopw = 0;
-						int fehjqw = 0;
-						if (UserViewCtrls[0].GetFaceTrack(ref fevikw, ref hwvlw, ref hwfnoe, ref feopw, ref fehjqw))
+						Byte[] image = null;
+						int x = 0;
+						int y = 0;
+						int w = 0;
+						int h = 0;
+						if (UserViewCtrls[0].GetFaceTrack(ref image, ref x, ref y, ref w, ref h))
 						{
 							StartFaceTrack(6);
-							View_FaceThumbOperateEventHandler(fevikw, 6, hwvlw, hwfnoe, feopw, fehjqw);
+							View_FaceThumbOperateEventHandler(image, 6, x, y, w, h);
 							e.FunctionNo = 32;
 						}
 					}
@@ -260,15 +260,15 @@ namespace CALRIVEX.monitor
 				case 48: // Undo
 					if (_isFace)
 					{
-						Byte[] fevikwv = null;
-						int hwvlwt = 0;
-						int hwfnoef = 0;
-						int feopwr = 0;
-						int fehjqwr = 0;
-						if (UserViewCtrls[0].GetFaceTrack(ref fevikwv, ref hwvlwt, ref hwfnoef, ref feopwr, ref fehjqwr))
+						Byte[] image = null;
+						int x = 0;
+						int y = 0;
+						int w = 0;
+						int h = 0;
+						if (UserViewCtrls[0].GetFaceTrack(ref image, ref x, ref y, ref w, ref h))
 						{
 							StartFaceTrack(7);
-							View_FaceThumbOperateEventHandler(fevikwv, 7, hwvlwt, hwfnoef, feopwr, fehjqwr);
+							View_FaceThumbOperateEventHandler(image, 7, x, y, w, h);
 							e.FunctionNo = 32;
 						}
 					}
