@@ -739,7 +739,7 @@ namespace CALRIVEX.monitor.ImageWindow
         private ClsPrivacyMask getPrivacyMask(string IPA, Int32 ch)
         {
             lOutLog.OutputLog("[CALL][usrViewWpf]viewNum:" + viewNum.ToString(CultureInfo.InvariantCulture) + " getPrivacyMask IPA[" + IPA + "] ch[" + ch.ToString(CultureInfo.InvariantCulture) + "]", LogLevel.DEBUG);
-            ClsPrivacyMask dStg = null;
+            ClsPrivacyMask mask = null;
             if (!string.IsNullOrEmpty(IPA))
             {
                 if (this.PrivacyMaskInView != null)
@@ -751,13 +751,13 @@ namespace CALRIVEX.monitor.ImageWindow
                         // empty, the list is null or nothing matches.
                         if (IPA.Equals(item.IPAddress) && ch == item.Channel)
                         {
-                            dStg = item;
+                            mask = item;
                             break;
                         }
                     }
                 }
             }
-            return dStg;
+            return mask;
         }
 
 
