@@ -537,7 +537,6 @@ namespace CALRIVEX.control.GUI.LPanel
 
             string[] strRet = new string[srcTitle.Length];
             int i = 0;
-            List<int> tempIList = new List<int>();
             List<string> tempSList = new List<string>();
             int len = 0;
             bool exitflg = false;
@@ -548,7 +547,6 @@ namespace CALRIVEX.control.GUI.LPanel
                     int tempInt = 0;
                     if (Int32.TryParse(title, out tempInt))
                     {
-                        tempIList.Add(tempInt);
                         tempSList.Add(title);
                         len++;
                     }
@@ -560,7 +558,6 @@ namespace CALRIVEX.control.GUI.LPanel
             }
             // The sort is numeric, so "3" comes before "12". Each DevId keeps its original text,
             // so "007" comes back as "007".
-            tempIList.Sort();
             tempSList = tempSList.OrderBy(s => Int32.Parse(s)).ToList();
 
             for (i = 0; i < len; i++)

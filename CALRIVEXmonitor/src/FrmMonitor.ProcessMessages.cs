@@ -1258,7 +1258,6 @@ namespace CALRIVEX.monitor
 
                 try
                 {
-                    string lstrTTT = strDayFormat + strTimeFormat;
                     // A null provider means the current culture is used, which decides how MMM and
                     // tt are read.
                     bool sts = DateTime.TryParseExact(lstrTime, strDayFormat + strTimeFormat, null, DateTimeStyles.None, out lTime);
