@@ -216,8 +216,8 @@ namespace CALRIVEX.control.GUI.CPanel
         /// </summary>
         private void CircleClickSend()
         {
-            // Runs on its own thread until a button-up or leave clears _mouseDownFlg. It re-sends
-            // the current _pan/_tilt every TIME_SPAN.
+            // Runs on its own thread until a button-up or leave clears _mouseDownFlg, or a newer
+            // sender thread starts. It re-sends the current _pan/_tilt every TIME_SPAN.
             while (_mouseDownFlg && _senderThread == Thread.CurrentThread)
             {
                 // _pan and _tilt are copied before use because the UI thread can change them while
@@ -435,7 +435,7 @@ namespace CALRIVEX.control.GUI.CPanel
         private void PanTiltSend()
         {
             // Loops until _threadStop is set by a button-up, a leave or any MouseMove over the
-            // circle.
+            // circle, or until a newer sender thread starts.
             while (!_threadStop && _senderThread == Thread.CurrentThread)
             {
                 if (onPointEvent != null)
