@@ -1020,11 +1020,11 @@ namespace CALRIVEX.Lib.Cu950
 
         private void CallEventKeyUp(Cu950Function code, long number)
         {
+            // The release ends the KeyDownEX repeats whether or not KeyUpEX has a subscriber.
+            _keydown = false;
             if (KeyUpEX != null)
             {
                 Cu950KeyEventArgs args = new Cu950KeyEventArgs(code, number);
-                // _keydown is cleared only when KeyUpEX has a subscriber.
-                _keydown = false;
                 KeyUpEX(this, args);
             }
         }
