@@ -18,6 +18,9 @@ namespace CALRIVEX.Lib.Cu950
 
         private TcpListener _listener = null;
         private TcpClient _tcp = null;
+        // A frame's bytes read so far, kept from one poll to the next until its ETX arrives.
+        private List<byte> _readBytes = new List<byte>();
+        private bool _dataFlag = false;
 
         /// <summary>
         /// LISTEN状態に移行する
@@ -98,6 +101,7 @@ namespace CALRIVEX.Lib.Cu950
             {
                 _tcp.Close();
                 _tcp = null;
+                _dataFlag = false;
             }
         }
 
@@ -159,11 +163,8 @@ namespace CALRIVEX.Lib.Cu950
             {
                 int readByte;
                 NetworkStream ns = _tcp.GetStream();
-                List<byte> readBytes = new List<byte>();
-
-                bool dataFlag = false;
                 // Reads only what has already arrived, so the call never blocks; a frame split
-                // across polls is lost, because the partial bytes live only in this call.
+                // across polls is completed by the next poll.
                 while (ns.DataAvailable)
                 {
                     // ReadByte returns -1 at end of stream; that value falls to default and is
@@ -174,18 +175,19 @@ namespace CALRIVEX.Lib.Cu950
                         // A new STX discards any partial frame, so only the bytes after the last
                         // STX before ETX form the message.
                         case STX:
-                            dataFlag = true;
-                            readBytes.Clear();
+                            _dataFlag = true;
+                            _readBytes.Clear();
                             break;
                         // An ETX with no preceding STX is ignored. Only the first complete frame
                         // is returned; any bytes after it stay in the stream for the next call.
                         case ETX:
-                            if (dataFlag)
+                            if (_dataFlag)
                             {
-                                byte[] buffer = new byte[readBytes.Count];
-                                for (int i = 0; i < readBytes.Count; i++)
+                                _dataFlag = false;
+                                byte[] buffer = new byte[_readBytes.Count];
+                                for (int i = 0; i < _readBytes.Count; i++)
                                 {
-                                    buffer[i] = readBytes[i];
+                                    buffer[i] = _readBytes[i];
                                 }
                                 // Example: bytes 02 41 31 2B 03 give the message "A1+".
                                 Encoding enc = Encoding.ASCII;
@@ -194,9 +196,9 @@ namespace CALRIVEX.Lib.Cu950
                             }
                             break;
                         default:
-                            if (dataFlag)
+                            if (_dataFlag)
                             {
-                                readBytes.Add((byte)readByte);
+                                _readBytes.Add((byte)readByte);
                             }
                             break;
                     }

@@ -17,11 +17,13 @@ namespace CALRIVEX.Tests.Cu950
         private readonly Cu950Controller _controller = new Cu950Controller();
         private readonly List<string> _events = new List<string>();
         private KeypadClient _keypad;
+        private readonly EventHandler<Cu950KeyEventArgs> _keyUp;
 
         public Cu950ControllerTests()
         {
             _controller.KeyDownEX += (s, e) => Add("Down " + e.Function + " " + e.Number);
-            _controller.KeyUpEX += (s, e) => Add("Up " + e.Function + " " + e.Number);
+            _keyUp = (s, e) => Add("Up " + e.Function + " " + e.Number);
+            _controller.KeyUpEX += _keyUp;
             _controller.KeyPressEX += (s, e) => Add("Press " + e.Function + " " + e.Number);
             _controller.JoystickMove += (s, e) => Add("Joy " + e.Pan + " " + e.Tilt + " " + e.Zoom + " " + e.Direction);
             _controller.Error += (s, e) => Add("Error " + e.ErrorType);
@@ -78,6 +80,17 @@ namespace CALRIVEX.Tests.Cu950
 
             Key('i');
             WaitEvent("Press Display1Screen 0");
+
+            // With no KeyUpEX handler, the release still ends the repeats.
+            _controller.KeyUpEX -= _keyUp;
+            lock (_events) _events.Clear();
+            _keypad.Send("Ap+");
+            WaitEvent("Down IrisClose 0");
+            _keypad.Send("Ap-");
+            Key('i');
+            WaitEvent("Press Display1Screen 0");
+            Thread.Sleep(2500);
+            lock (_events) Assert.Single(_events.FindAll(e => e == "Down IrisClose 0"));
         }
 
         [Fact]
@@ -93,6 +106,13 @@ namespace CALRIVEX.Tests.Cu950
             _keypad.Send("B@00000");
             WaitEvent("Joy 0 0 0 @");
             lock (_events) Assert.Equal(3, _events.Count);
+
+            // A frame that arrives in two parts, a poll apart, still counts.
+            _keypad.SendRaw("\u0002Bh05");
+            Thread.Sleep(300);
+            _keypad.SendRaw("107\u0003");
+            KeypadClient.WaitFor(() => { lock (_events) return _events.Count == 4; }, 3000);
+            lock (_events) Assert.Equal("Joy -5 -16 -3 h", _events[3]);
         }
 
         [Fact]

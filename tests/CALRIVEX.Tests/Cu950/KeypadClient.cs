@@ -34,7 +34,13 @@ namespace CALRIVEX.Tests.Cu950
 
         public void Send(string payload)
         {
-            byte[] data = Encoding.ASCII.GetBytes("\x02" + payload + "\x03");
+            SendRaw("\x02" + payload + "\x03");
+        }
+
+        /// <summary>Bytes as they are, e.g. a part of a frame.</summary>
+        public void SendRaw(string bytes)
+        {
+            byte[] data = Encoding.ASCII.GetBytes(bytes);
             lock (_tcp)
             {
                 try { _tcp.GetStream().Write(data, 0, data.Length); }
