@@ -1149,7 +1149,7 @@ namespace CALRIVEX.monitor
 						if (strFromBase64 != null)
 						{
 							changeStrings = strCGI_.Replace(base64Strings, strFromBase64);
-							strCGIP[i] = changeStrings.Split('=');                // split by '='
+							strCGIP[i] = changeStrings.Split(new char[] { '=' }, 2);    // split at the first '=', the value may hold more
 						}
 						else
 						{

@@ -107,9 +107,11 @@ namespace CALRIVEX.Tests.Monitor
             raised.Clear();
 
             Get(port, "/cgi-bin/PLAY?PB_POS1IP4=127.0.0.1/2&PORT1=80&PB_POS2IP4=127.0.0.1&PLAYCMD=FF&STEP=4"
-                + "&TIME=2024/01/02U03:04:05&MODEL1=HD6&MODEL2=VideoInsight");
+                + "&TIME=2024/01/02U03:04:05&MODEL1=HD6&MODEL2=VideoInsight&PASSWD1=" + B64("pa=ss"));
             Assert.Equal(new object[] { "127.0.0.1", 2, 80, "FF", 4, "2024/01/02U03:04:05", 4 },
                 new object[] { play[0].IPAddress, play[0].CHNo, play[0].PortNo, play[0].PLAYCMD, play[0].STEP, play[0].TIME, play[0].DeviceType });
+            // A decoded password keeps its '='.
+            Assert.Equal("pa=ss", play[0].PassWD);
             // Each MODEL<n> belongs to its own view.
             Assert.Equal(new object[] { 1, "FF", 600 }, new object[] { play[1].CHNo, play[1].PLAYCMD, play[1].DeviceType });
 
