@@ -91,6 +91,13 @@ namespace CALRIVEX.Tests.VIApi
                 string expected = Line(1, "09:00:30", "09:20:10", "SCH") + Line(1, "09:40:00", "10:00:00", "SCH") + Line(2, "01:00:00", "01:10:00", "VMD");
                 Assert.Equal(expected, lib.SearchResult);
             });
+            // A server west of UTC keeps the sign of its offset.
+            Assert.Equal("2,2024/01/10 15:00:00,2024/01/10 15:10:00,VMD,0,-05:00,0\r\n", WithEditedData(xml => xml.SetAttributeValue("timeZone", "GMT-05:00;-300"), "admin", lib =>
+            {
+                lib.SearchResultFilterEndTime = 0;
+                Assert.Equal(0, lib.Search(new uint[] { 2 }, "2024/01/10U12:00:00", "2024/01/10U18:00:00", 0x104, 0));
+                return lib.SearchResult;
+            }));
         }
 
         [Fact]

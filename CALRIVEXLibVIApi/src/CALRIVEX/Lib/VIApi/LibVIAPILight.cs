@@ -1232,9 +1232,9 @@ namespace CALRIVEX.Lib.VIApi
                     try
                     {
                         // A server offset of 540 minutes prints as "09:00". The hh format has no
-                        // sign, so a negative offset prints without a minus.
+                        // sign, so a negative offset gets its minus written first: "-09:00".
                         TimeSpan sts = new TimeSpan(0, (Convert.ToInt32(GetServerTimeZone())), 0);
-                        res += sts.ToString(@"hh\:mm");
+                        res += (sts < TimeSpan.Zero ? "-" : "") + sts.ToString(@"hh\:mm");
                     }
                     catch (Exception e)
                     {

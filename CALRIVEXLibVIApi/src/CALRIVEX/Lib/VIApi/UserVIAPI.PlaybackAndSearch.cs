@@ -1242,9 +1242,10 @@ namespace CALRIVEX.Lib.VIApi
                     try
                     {
                         // The offset is written as hh:mm; for example, 60 gives "01:00". The "hh"
-                        // format does not write a sign, so -540 gives "09:00".
+                        // format does not write a sign, so a negative one is preceded by "-":
+                        // -540 gives "-09:00".
                         TimeSpan ts = new TimeSpan(0, Convert.ToInt32(this.GetServerTimeZone()), 0);
-                        oResult += ts.ToString(@"hh\:mm");
+                        oResult += (ts < TimeSpan.Zero ? "-" : "") + ts.ToString(@"hh\:mm");
                     }
                     catch (Exception ex)
                     {
